@@ -30,6 +30,7 @@ public sealed class MainForm:Form{
   AddMainButton(bar,"Delete",DeleteEvent,66);
   AddMainButton(bar,"Wizard",Wizard,68);
   AddMainButton(bar,"Validate",ValidateNow,72);
+  AddMainButton(bar,"Suggest",SuggestTimes,72);
   validationIndicator.Text="● Not validated";
   validationIndicator.ForeColor=Color.DimGray;
   validationIndicator.Font=new Font("Segoe UI",9f,FontStyle.Bold);validationIndicator.AutoSize=true;validationIndicator.Padding=new Padding(12,9,4,0);validationIndicator.BackColor=Color.Transparent;bar.Controls.Add(validationIndicator);

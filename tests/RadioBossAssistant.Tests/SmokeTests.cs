@@ -1,0 +1,4 @@
+using Xunit;
+namespace RadioBossAssistant.Tests {
+public class SmokeTests { [Fact] public void Builds() { Assert.NotNull(SdlEvent.NewDefault()); } }
+}
