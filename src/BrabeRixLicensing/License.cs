@@ -203,7 +203,7 @@ public static class LicenseKey
                 signed = ecdsa.VerifyData(payload, signature);
             }
         }
-        catch (CryptographicException)
+        catch (Exception e) when (e is CryptographicException || e is NotImplementedException)
         {
             signed = false;
         }

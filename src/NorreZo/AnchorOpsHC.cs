@@ -144,9 +144,9 @@ namespace NorreZo
                 {
                     for (int offset = 0; offset + 1 < e.BytesRecorded; offset += 2)
                     {
-                        // This assembles a little-endian 16-bit sample. Math.Abs of -32768 throws
-                        // OverflowException in C#.
-                        int level = Math.Abs((short)(e.Buffer[offset] | (e.Buffer[offset + 1] << 8)));
+                        // This assembles a little-endian 16-bit sample. The absolute value is taken
+                        // in int, so -32768 gives 32768.
+                        int level = Math.Abs((int)(short)(e.Buffer[offset] | (e.Buffer[offset + 1] << 8)));
                         if (level > detectedPeak) detectedPeak = level;
                     }
                 }

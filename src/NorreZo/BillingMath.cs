@@ -19,10 +19,8 @@ using System.Windows.Forms;
 using System.Xml.Serialization;
 using Microsoft.Web.WebView2.Core;
 using Microsoft.Web.WebView2.WinForms;
-using NAudio.Gui;
 using NAudio.Lame;
 using NAudio.Wave;
-using NAudio.Wave.WaveFormRenderer;
 using TagLib;
 using File = System.IO.File;
 using Form = System.Windows.Forms.Form;
@@ -532,7 +530,7 @@ namespace NorreZo
             int due = DueDaysFor(c, s);
             string terms = due == 0 ? "Due upon receipt" : "Due " + due + " day" + (due == 1 ? "" : "s") + " after the invoice";
             string aims = c.TargetPlays > 0 ? " Target: " + c.TargetPlays + " plays a period." : "";
-            string discount = c.ContractDiscountKind != BillingDiscountKind.None
+            string discount = c.ContractDiscountKind != ProposalDiscountKind.None
                 && !string.IsNullOrWhiteSpace(c.ContractDiscountLabel)
                 ? " Discount: " + c.ContractDiscountLabel.Trim() + "."
                 : "";

@@ -365,7 +365,9 @@ namespace NorreZo
             // overwrite=false makes a repeat within one second throw, so no archived copy is ever
             // overwritten.
             string dest = Path.Combine(day, Path.GetFileNameWithoutExtension(path) + "_" + DateTime.Now.ToString("yyyy-MM-dd_HHmmss") + "_ORIGINAL" + Path.GetExtension(path));
-            File.Copy(path, dest, false); SafeLog("FILE DOCTOR: Original archived - " + dest); return dest;
+            // A copy keeps the original's write time; the archive is dated by when it was made, so
+            // retention ages it from today.
+            File.Copy(path, dest, false); File.SetLastWriteTimeUtc(dest, DateTime.UtcNow); SafeLog("FILE DOCTOR: Original archived - " + dest); return dest;
         }
         private void ApplyArchiveRetention()
         {

@@ -257,43 +257,8 @@ namespace NorreZo
 
         private void Browse()
         {
-            object dialog = null;
-            try
-            {
-                Type t = Type.GetTypeFromCLSID(new Guid("DC1C5A9C-E88A-4DDE-A5A1-60F82A20AEF7"));
-                dialog = Activator.CreateInstance(t);
-                IFileDialog d = (IFileDialog)dialog;
-                // FOS_PICKFOLDERS | FOS_PATHMUSTEXIST
-                d.SetOptions(0x820u);
-                d.SetTitle("Select the folder containing music");
-                d.SetOkButtonLabel("Select Folder");
-                if (Directory.Exists(folder.Text))
-                {
-                    var iid = new Guid("43826D1E-E718-42EE-BC55-A1E261C37BFE");
-                    IShellItem current;
-                    SHCreateItemFromParsingName(folder.Text, IntPtr.Zero, ref iid, out current);
-                    d.SetFolder(current);
-                    Marshal.ReleaseComObject(current);
-                }
-                // Show returns 0 only when the user confirms. Cancelling returns an error code and
-                // leaves the folder text as it was.
-                if (d.Show(Handle) == 0)
-                {
-                    IShellItem result; d.GetResult(out result);
-                    // This display-name value asks for the file-system path, which the caller must
-                    // free with FreeCoTaskMem.
-                    IntPtr p; result.GetDisplayName(0x80058000u, out p);
-                    folder.Text = Marshal.PtrToStringUni(p);
-                    Marshal.FreeCoTaskMem(p);
-                    Marshal.ReleaseComObject(result);
-                }
-            }
-            catch (Exception ex)
-            {
-                // No fallback folder browser; surface the real error instead.
-                MessageBox.Show("Windows folder picker could not open: " + ex.Message, Text);
-            }
-            finally { if (dialog != null && Marshal.IsComObject(dialog)) Marshal.ReleaseComObject(dialog); }
+            string picked = FolderPicker.Pick(this, "Select the folder containing music", folder.Text);
+            if (!string.IsNullOrEmpty(picked)) folder.Text = picked;
         }
 
         private async Task Scan()
@@ -743,46 +708,7 @@ namespace NorreZo
         private static CheckBox C(string s) { return new CheckBox { Text = s, AutoSize = true, Checked = true, Anchor = AnchorStyles.Left }; }
         private static Button B(string s) { return new MusicBoxThreeDButton { Text = s, AutoSize = true, Height = 34, Padding = new Padding(10, 0, 10, 0), Font = new Font("Segoe UI Semibold", 9f) }; }
         private static void Style(Button b, Color color, Color text) { MusicBoxThreeDButton raised = b as MusicBoxThreeDButton; if (raised != null) raised.BaseColor = color; b.ForeColor = text; }
-        [DllImport("shell32.dll", CharSet = CharSet.Unicode, PreserveSig = false)]
-        private static extern void SHCreateItemFromParsingName(string path, IntPtr bind, ref Guid riid, out IShellItem item);
         [DllImport("user32.dll", CharSet=CharSet.Unicode)]
         private static extern IntPtr SendMessage(IntPtr hWnd, int msg, IntPtr wParam, string lParam);
-        [ComImport, Guid("42f85136-db7e-439c-85f1-e4075d135fc8"), InterfaceType(ComInterfaceType.InterfaceIsIUnknown)]
-        private interface IFileDialog
-        {
-            [PreserveSig] int Show(IntPtr parent);
-            void SetFileTypes(uint c, [MarshalAs(UnmanagedType.LPArray)] object[] f);
-            void SetFileTypeIndex(uint i);
-            void GetFileTypeIndex(out uint i);
-            void Advise(IntPtr e, out uint c);
-            void Unadvise(uint c);
-            void SetOptions(uint o);
-            void GetOptions(out uint o);
-            void SetDefaultFolder(IShellItem i);
-            void SetFolder(IShellItem i);
-            void GetFolder(out IShellItem i);
-            void GetCurrentSelection(out IShellItem i);
-            void SetFileName([MarshalAs(UnmanagedType.LPWStr)] string n);
-            void GetFileName([MarshalAs(UnmanagedType.LPWStr)] out string n);
-            void SetTitle([MarshalAs(UnmanagedType.LPWStr)] string t);
-            void SetOkButtonLabel([MarshalAs(UnmanagedType.LPWStr)] string t);
-            void SetFileNameLabel([MarshalAs(UnmanagedType.LPWStr)] string t);
-            void GetResult(out IShellItem i);
-            void AddPlace(IShellItem i, int p);
-            void SetDefaultExtension([MarshalAs(UnmanagedType.LPWStr)] string e);
-            void Close(int hr);
-            void SetClientGuid(ref Guid g);
-            void ClearClientData();
-            void SetFilter(IntPtr f);
-        }
-        [ComImport, Guid("43826d1e-e718-42ee-bc55-a1e261c37bfe"), InterfaceType(ComInterfaceType.InterfaceIsIUnknown)]
-        private interface IShellItem
-        {
-            void BindToHandler(IntPtr p, ref Guid bhid, ref Guid riid, out IntPtr ppv);
-            void GetParent(out IShellItem p);
-            void GetDisplayName(uint sigdn, out IntPtr name);
-            void GetAttributes(uint mask, out uint attrs);
-            void Compare(IShellItem other, uint hint, out int order);
-        }
     }
 }

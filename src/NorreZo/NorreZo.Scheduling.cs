@@ -67,7 +67,8 @@ namespace NorreZo
                 tracks.Remove(x);
                 if (late) r.TooLate.Add(x); else r.Waiting.Add(x);
             }
-            r.Waiting.Sort((a, b) => ScheduleQueuePolicy.QueueTime(a).CompareTo(ScheduleQueuePolicy.QueueTime(b)));
+            // OrderBy is stable, so items with equal queue times keep their trigger order.
+            var byQueueTime = r.Waiting.OrderBy(ScheduleQueuePolicy.QueueTime).ToList(); r.Waiting.Clear(); r.Waiting.AddRange(byQueueTime);
 
             // This lookup runs after scheduled items are removed, so the index refers to the list
             // of normal tracks only.

@@ -320,9 +320,10 @@ namespace NorreZo
                     // One line, at its start time.
                     DateTime start = day.Add(e.StartTime.TimeOfDay);
                     bool any = false;
-                    // A repeating event gets a single line if any repeat slot in the day belongs
-                    // to its page. The step is at least one minute, so the loop always ends.
-                    for (DateTime t = day; t < day.AddDays(1); t = t.AddMinutes(Math.Max(1, e.RepeatMinutes)))
+                    // A repeating event gets a single line if any repeat slot in the day, from its
+                    // start time on, belongs to its page. The step is at least one minute, so the
+                    // loop always ends.
+                    for (DateTime t = start; t < day.AddDays(1); t = t.AddMinutes(Math.Max(1, e.RepeatMinutes)))
                         if (belongs(e, t)) { any = true; break; }
                     if (any) rows.Add(Line(e, start, start.ToString("h:mm:ss tt",
                         System.Globalization.CultureInfo.InvariantCulture) + " · every " + e.RepeatMinutes + " min", action, lengthOf));

@@ -574,7 +574,7 @@ namespace NorreZo
                     // the i + 1 bound.
                     for (int i = 0; i + 1 < samples.Length; i += 2)
                     {
-                        int value = Math.Abs((short)(samples[i] | (samples[i + 1] << 8)));
+                        int value = Math.Abs((int)(short)(samples[i] | (samples[i + 1] << 8)));
                         if (value > peak) peak = value;
                     }
                     // The peak is scaled to a 0..100 meter and clamped, because abs(-32768) gives
