@@ -140,9 +140,8 @@ namespace NorreZo
             // Filters before trimming, so the limit counts encoder lines only and keeps the newest
             // ones.
             var kept = (logLines ?? Enumerable.Empty<string>()).Where(IsEncoderLogLine).ToList();
-            // A logLimit of zero or less keeps every line, because the count is never greater than
-            // it.
-            if (kept.Count > logLimit) kept = kept.Skip(kept.Count - logLimit).ToList();
+            // A logLimit of zero or less keeps every line.
+            if (logLimit > 0 && kept.Count > logLimit) kept = kept.Skip(kept.Count - logLimit).ToList();
             text.AppendLine("==================================================");
             text.AppendLine("ENCODER LINES FROM TODAY'S DIAGNOSTIC LOG (oldest first, up to " +
                 logLimit + "): " + kept.Count);
