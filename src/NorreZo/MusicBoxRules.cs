@@ -18,10 +18,10 @@ namespace NorreZo
     public static class MusicBoxRules
     {
         // Where a lead artist ends: "A with B", "A & B", "A feat. B", "A ft B", "A featuring B",
-        // "A duet with B", "A vs. B", "A + B", "A / B" all count as A.
-        private static readonly Regex Joiner = new Regex(@"\s+(?:duet\s+with|with|featuring|feat|ft|vs)(?:\.|\s|$)|\s*[&+]|\s/\s", RegexOptions.IgnoreCase | RegexOptions.CultureInvariant);
-        private static readonly HashSet<string> Suffixes = new HashSet<string> { "jr", "sr", "ii", "iii", "iv" };
-        private static readonly HashSet<string> GroupWords = new HashSet<string> { "family", "brothers", "sisters" };
+        // "A duet with B" and "A vs. B" all count as A ("Little Feat" stays whole).
+        private static readonly Regex Joiner = new Regex(@"\s+(?:duet\s+with|with|featuring|feat\.?|ft\.?|vs\.?)\s+(?=\S)|\s*&", RegexOptions.IgnoreCase | RegexOptions.CultureInvariant);
+        private static readonly HashSet<string> Suffixes = new HashSet<string> { "jr", "sr", "ii", "iii" };
+        private static readonly HashSet<string> GroupWords = new HashSet<string> { "family" };
 
         /// <summary>The artist of a file named "Artist - Title" (a leading track number is skipped), or null.</summary>
         public static string ArtistFromFileName(string path)
@@ -90,7 +90,7 @@ namespace NorreZo
             List<string> breaks = new List<string>();
             foreach (MusicBoxTrack t in tracks)
             {
-                foreach (string b in line.Conflicts(t))
+                foreach (string b in line.Conflicts(t, false) ?? new List<string>())
                     breaks.Add("#" + (line.Index + 1) + " " + t.Artist + " - " + t.Title + ": " + b);
                 line.Place(t);
             }
@@ -100,28 +100,30 @@ namespace NorreZo
         /// <summary>
         /// A new random order of the tracks that keeps every rule. Tracks that cannot be placed
         /// without a break are left out and returned in omitted (in their original order). Of up
-        /// to attempts tries, the one that places the most tracks wins; every other try places the
-        /// artist with the most tracks still waiting first, so a crowded artist is spread early.
+        /// to attempts tries the one that places the most wins: one try in three goes through its
+        /// random order taking the first track that fits, the others take the fitting track whose
+        /// artist was heard longest ago (then the artist with most tracks waiting), which spreads
+        /// crowded artists before they run out of room.
         /// </summary>
         public static List<MusicBoxTrack> CompliantShuffle(List<MusicBoxTrack> tracks, double fileHours, int fileTracks, double titleHours, double artistHours, Random random, out List<MusicBoxTrack> omitted, int attempts = 40, double lastNameHours = 0, HashSet<string> lastNames = null)
         {
             List<MusicBoxTrack> best = new List<MusicBoxTrack>();
-            Dictionary<string, string[]> keys = new Dictionary<string, string[]>(StringComparer.Ordinal);
+            Dictionary<MusicBoxTrack, string[]> keys = new Dictionary<MusicBoxTrack, string[]>();
             for (int a = 0; a < Math.Max(1, attempts) && best.Count < tracks.Count; a++)
             {
                 Timeline line = new Timeline(fileHours, fileTracks, titleHours, artistHours, lastNameHours, lastNames, keys);
                 List<MusicBoxTrack> left = tracks.OrderBy(x => random.Next()).ToList(), placed = new List<MusicBoxTrack>();
-                Dictionary<string, int> waiting = left.GroupBy(x => line.KeysOf(x)[0]).ToDictionary(x => x.Key, x => x.Count());
+                Dictionary<string, int> waiting = left.GroupBy(line.ArtistKey).ToDictionary(x => x.Key, x => x.Count());
                 while (left.Count > 0)
                 {
-                    List<MusicBoxTrack> ok = left.Where(line.Allows).ToList();
+                    MusicBoxTrack pick = a % 3 == 0 ? left.FirstOrDefault(line.Allows)
+                        : left.Where(line.Allows).OrderBy(line.Heard).ThenByDescending(x => waiting[line.ArtistKey(x)]).FirstOrDefault();
                     // Nothing fits: time only moves by placing a track, so nothing ever will.
-                    if (ok.Count == 0) break;
-                    MusicBoxTrack pick = a % 2 == 1 ? ok.OrderByDescending(x => waiting[line.KeysOf(x)[0]]).First() : ok[random.Next(ok.Count)];
+                    if (pick == null) break;
                     line.Place(pick);
                     placed.Add(pick);
                     left.Remove(pick);
-                    waiting[line.KeysOf(pick)[0]]--;
+                    waiting[line.ArtistKey(pick)]--;
                 }
                 if (placed.Count > best.Count) best = placed;
             }
@@ -155,11 +157,10 @@ namespace NorreZo
                 string names = null;
                 if (info != null)
                 {
+                    // "#EXTINF:245,..." (attributes after the seconds are passed over; -1 means unknown).
                     int comma = info.IndexOf(',');
-                    string head = comma < 0 ? info : info.Substring(0, comma);
-                    Match secs = Regex.Match(head, @"^\s*-?\d+(?:\.\d+)?");
                     double d;
-                    if (secs.Success && double.TryParse(secs.Value, NumberStyles.Float, CultureInfo.InvariantCulture, out d) && d > 0) t.Duration = TimeSpan.FromSeconds(d);
+                    if (double.TryParse((comma < 0 ? info : info.Substring(0, comma)).Trim().Split(' ')[0], NumberStyles.Float, CultureInfo.InvariantCulture, out d) && d > 0) t.Duration = TimeSpan.FromSeconds(d);
                     if (comma >= 0) names = info.Substring(comma + 1).Trim();
                 }
                 // "Artist - Title" from #EXTINF (so names edited in the console stay); without
@@ -185,62 +186,72 @@ namespace NorreZo
         /// </summary>
         private sealed class Timeline
         {
-            private readonly double fileHours, titleHours, artistHours, lastNameHours;
-            private readonly int fileTracks;
+            private static readonly string[] RuleNames = { "same file", "same file", "same title", "same artist", "same last name" };
+            // Per rule: file hours, file tracks, title, artist and last-name hours.
+            private readonly double[] limits;
             private readonly HashSet<string> lastNames;
-            private readonly Dictionary<string, Tuple<int, double>> file = new Dictionary<string, Tuple<int, double>>(StringComparer.OrdinalIgnoreCase);
-            private readonly Dictionary<string, Tuple<int, double>> title = new Dictionary<string, Tuple<int, double>>(StringComparer.OrdinalIgnoreCase);
-            private readonly Dictionary<string, Tuple<int, double>> artist = new Dictionary<string, Tuple<int, double>>(StringComparer.Ordinal);
-            private readonly Dictionary<string, Tuple<int, double>> lastName = new Dictionary<string, Tuple<int, double>>(StringComparer.Ordinal);
+            // Started plays (index, seconds) by file, title, lead artist and listed last name.
+            private readonly Dictionary<string, Tuple<int, double>>[] lines = {
+                new Dictionary<string, Tuple<int, double>>(StringComparer.OrdinalIgnoreCase), new Dictionary<string, Tuple<int, double>>(StringComparer.OrdinalIgnoreCase),
+                new Dictionary<string, Tuple<int, double>>(StringComparer.Ordinal), new Dictionary<string, Tuple<int, double>>(StringComparer.Ordinal) };
+            // The file, title, lead-artist and last-name keys of each track, worked out once.
+            private readonly Dictionary<MusicBoxTrack, string[]> keys;
             public int Index;
             public double Elapsed;
 
-            // Lead-artist and last-name keys per artist text, worked out once (shared across tries).
-            public readonly Dictionary<string, string[]> Keys;
-
-            public Timeline(double fileHours, int fileTracks, double titleHours, double artistHours, double lastNameHours, HashSet<string> lastNames, Dictionary<string, string[]> keys = null)
+            public Timeline(double fileHours, int fileTracks, double titleHours, double artistHours, double lastNameHours, HashSet<string> lastNames, Dictionary<MusicBoxTrack, string[]> keys = null)
             {
-                Keys = keys ?? new Dictionary<string, string[]>(StringComparer.Ordinal);
-                this.fileHours = fileHours; this.fileTracks = fileTracks; this.titleHours = titleHours; this.artistHours = artistHours;
-                this.lastNameHours = lastNameHours; this.lastNames = lastNames ?? new HashSet<string>();
+                limits = new[] { fileHours, fileTracks, titleHours, artistHours, lastNameHours };
+                this.lastNames = lastNames ?? new HashSet<string>();
+                this.keys = keys ?? new Dictionary<MusicBoxTrack, string[]>();
             }
 
-            public bool Allows(MusicBoxTrack t) { return !Conflicts(t).Any(); }
-
-            public string[] KeysOf(MusicBoxTrack t)
+            private string[] KeysOf(MusicBoxTrack t)
             {
                 string[] k;
-                if (!Keys.TryGetValue(t.Artist ?? "", out k)) Keys[t.Artist ?? ""] = k = new[] { LeadArtistKey(t.Artist), LastNameKey(t.Artist) };
+                if (!keys.TryGetValue(t, out k)) keys[t] = k = new[] { t.Path ?? "", t.Title ?? "", LeadArtistKey(t.Artist), LastNameKey(t.Artist) };
                 return k;
             }
 
-            public IEnumerable<string> Conflicts(MusicBoxTrack t)
+            public string ArtistKey(MusicBoxTrack t) { return KeysOf(t)[2]; }
+
+            /// <summary>When the track's lead artist last started, or -1 if not yet.</summary>
+            public double Heard(MusicBoxTrack t)
             {
                 Tuple<int, double> prev;
-                if (file.TryGetValue(t.Path ?? "", out prev))
-                {
-                    if (Elapsed - prev.Item2 < fileHours * 3600) yield return Too("same file", prev, fileHours);
-                    if (Index - prev.Item1 <= fileTracks) yield return "same file as #" + (prev.Item1 + 1) + ", only " + (Index - prev.Item1 - 1) + " track(s) between (minimum " + fileTracks + ")";
-                }
-                if (title.TryGetValue(t.Title ?? "", out prev) && Elapsed - prev.Item2 < titleHours * 3600) yield return Too("same title", prev, titleHours);
-                string[] k = KeysOf(t);
-                if (artist.TryGetValue(k[0], out prev) && Elapsed - prev.Item2 < artistHours * 3600) yield return Too("same artist", prev, artistHours);
-                if (lastName.TryGetValue(k[1], out prev) && Elapsed - prev.Item2 < lastNameHours * 3600) yield return Too("same last name", prev, lastNameHours);
+                return lines[2].TryGetValue(ArtistKey(t), out prev) ? prev.Item2 : -1;
             }
 
-            private string Too(string rule, Tuple<int, double> prev, double hours)
+            public bool Allows(MusicBoxTrack t) { return Conflicts(t, true) == null; }
+
+            /// <summary>
+            /// What starting the track now would break, or null when nothing; with stop, the check
+            /// ends at the first break. Hour rules: start - last start &lt; hours; file track rule:
+            /// index - last index &lt;= tracks (0 turns a rule off).
+            /// </summary>
+            public List<string> Conflicts(MusicBoxTrack t, bool stop)
             {
-                return rule + " as #" + (prev.Item1 + 1) + ", " + Clock(Elapsed - prev.Item2) + " apart (minimum " + hours.ToString("0.##", CultureInfo.InvariantCulture) + " h)";
+                List<string> found = null;
+                string[] k = KeysOf(t);
+                for (int rule = 0; rule < 5; rule++)
+                {
+                    Tuple<int, double> prev;
+                    if (!lines[Math.Max(0, rule - 1)].TryGetValue(k[Math.Max(0, rule - 1)], out prev)) continue;
+                    if (rule == 1 ? Index - prev.Item1 > limits[1] : Elapsed - prev.Item2 >= limits[rule] * 3600) continue;
+                    if (stop) return new List<string>();
+                    (found = found ?? new List<string>()).Add(RuleNames[rule] + " as #" + (prev.Item1 + 1) + (rule == 1
+                        ? ", only " + (Index - prev.Item1 - 1) + " track(s) between (minimum " + limits[1] + ")"
+                        : ", " + Clock(Elapsed - prev.Item2) + " apart (minimum " + limits[rule].ToString("0.##", CultureInfo.InvariantCulture) + " h)"));
+                }
+                return found;
             }
 
             public void Place(MusicBoxTrack t)
             {
                 Tuple<int, double> now = Tuple.Create(Index, Elapsed);
-                file[t.Path ?? ""] = now;
-                title[t.Title ?? ""] = now;
                 string[] k = KeysOf(t);
-                artist[k[0]] = now;
-                if (lastNames.Contains(k[1])) lastName[k[1]] = now;
+                for (int i = 0; i < 3; i++) lines[i][k[i]] = now;
+                if (lastNames.Contains(k[3])) lines[3][k[3]] = now;
                 Elapsed += t.Duration.TotalSeconds;
                 Index++;
             }
