@@ -18,7 +18,7 @@ namespace NorreZo
         internal readonly AppProfile Profile;
         internal readonly BindingList<Track> Playlist;
         internal readonly DataGridView PlaylistGrid = new DataGridView();
-        internal readonly ListBox ScheduleList = new ListBox();
+        internal readonly ListBox ScheduleList = new ListBox { FormattingEnabled = true };
         internal readonly TabControl Tabs = new TabControl { Dock = DockStyle.Fill };
         internal readonly VoiceTrackControl VoiceTrack;
         internal readonly FileDoctorService FileDoctor;
