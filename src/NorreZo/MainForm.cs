@@ -56,6 +56,7 @@ namespace NorreZo
 
             Controls.Add(Tabs);
             Controls.Add(new StatusStrip { Items = { status } });
+            FormClosed += (s, e) => FileDoctor.Dispose();
         }
 
         /// <summary>
@@ -161,8 +162,10 @@ namespace NorreZo
         {
             if (from < 0 || to < 0 || from >= Playlist.Count || to >= Playlist.Count) return false;
             Track t = Playlist[from];
+            bool selected = SelectedRow == from;
             Playlist.RemoveAt(from);
             Playlist.Insert(to, t);
+            if (selected) SelectRow(to);
             SaveProfile();
             return true;
         }

@@ -1,0 +1,129 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Threading;
+using System.Windows.Forms;
+using Microsoft.Web.WebView2.Core;
+using NAudio.CoreAudioApi;
+using NAudio.Wave;
+using Xunit;
+using static NorreZo.Tests.MainWindowTests;
+
+namespace NorreZo.Tests
+{
+    public class SlipTests : UiTest
+    {
+        const BindingFlags Any = BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public;
+
+        // Slip 1 (N4): a loud take holding the sample -32768 is kept, its meter at full scale.
+        [Fact]
+        public void VoiceTakeWithMinimumSampleIsKept()
+        {
+            TestHome.Fresh();
+            Environment.SetEnvironmentVariable("NORREZO_STUB_MIC", null);
+            SynchronizationContext.SetSynchronizationContext(new WindowsFormsSynchronizationContext());
+            var profile = new AppProfile { VoiceTrackFolder = TestHome.Temp() };
+            using (var form = new Form())
+            {
+                var vt = new VoiceTrackControl(() => profile, () => { }, _ => { }, () => null, (a, b, c, d) => { }, _ => { }, () => { });
+                form.Controls.Add(vt);
+                form.Show();
+                Pump(() => (bool)Get(vt, "browserRecorderReady"));
+                ((Button)Get(vt, "recordButton")).PerformClick();
+                Pump(() => (bool)Get(vt, "browserRecording"));
+                var loud = (CoreWebView2WebMessageReceivedEventArgs)Activator.CreateInstance(typeof(CoreWebView2WebMessageReceivedEventArgs), Any, null,
+                    new object[] { "{\"type\":\"audio\",\"data\":\"" + Convert.ToBase64String(new byte[] { 0, 0x80, 0xFF, 0x7F, 0, 0 }) + "\"}" }, null);
+                vt.GetType().GetMethod("BrowserRecorderMessage", Any).Invoke(vt, new object[] { null, loud });
+                Assert.Equal(100, ((ProgressBar)Get(vt, "inputLevel")).Value);
+                ((Button)Get(vt, "stopRecordButton")).PerformClick();
+                Pump(() => !(bool)Get(vt, "browserRecording"));
+                Assert.True(File.Exists((string)Get(vt, "draftPath")));
+            }
+        }
+
+        // Slip 1 (N5): a 16-bit WASAPI buffer holding -32768 reports a full-scale level instead of throwing.
+        [Fact]
+        public void CaptureBufferWithMinimumSampleReportsFullLevel()
+        {
+            TestHome.Fresh();
+            Environment.SetEnvironmentVariable("NORREZO_STUB_MIC", null);
+            var levels = new List<int>();
+            using (var session = new VoiceTrackAudioSession(_ => { }))
+            {
+                session.LevelChanged += levels.Add;
+                string id = new MMDeviceEnumerator().EnumerateAudioEndPoints(DataFlow.Capture, DeviceState.Active).Single().ID;
+                session.StartRecording(id, Path.Combine(TestHome.Temp(), "take.mp3"), 192);
+                var capture = (WasapiCapture)typeof(VoiceTrackAudioSession).GetField("capture", Any).GetValue(session);
+                capture.WaveFormat = new WaveFormat(48000, 16, 1);
+                typeof(VoiceTrackAudioSession).GetMethod("CaptureData", Any).Invoke(session, new object[] { capture, new WaveInEventArgs(new byte[] { 0, 0, 0, 0x80 }, 4) });
+                Assert.Equal(100, levels.Last());
+            }
+        }
+
+        // Slip 2 (N11): a repeat that first falls inside its page's window is printed.
+        [Fact]
+        public void RepeatingEventPrintedWhenItsRepeatsMeetThePage()
+        {
+            DateTime day = new DateTime(2026, 3, 2);
+            var page = new EventPage { Name = "Drive", Windows = { new EventPageWindow { Start = day.AddMinutes(365), End = day.AddMinutes(370) } } };
+            var ev = new ScheduleEvent { Name = "Promo", Page = "Drive", StartTime = new DateTime(2000, 1, 1, 6, 7, 0), RepeatMinutes = 15 };
+            var line = ScheduleRundown.ForDay(new[] { ev }, new[] { page }, day, true).Single();
+            Assert.Equal(day.AddMinutes(367), line.Time);
+            Assert.Equal("Drive", line.Page);
+        }
+
+        // Slip 3 (N13): waiting items with equal queue times keep their trigger order after the earlier one.
+        [Fact]
+        public void RecoveryKeepsOrderOfEqualQueueTimes()
+        {
+            DateTime now = new DateTime(2026, 3, 2, 10, 5, 0);
+            Func<string, int, Track> s = (n, m) => new Track { FilePath = n, IsScheduled = true, QueuedAt = now.AddMinutes(-m) };
+            var tracks = new List<Track> { new Track { FilePath = "song" }, s("first", 5), s("second", 5), s("earlier", 15), new Track { FilePath = "next" } };
+            var r = StartupScheduleRecovery.Recover(tracks, 0, "song", -1, null, now, false);
+            Assert.Equal(new[] { "earlier", "first", "second" }, r.Waiting.Select(t => t.FilePath));
+            Assert.Equal(new[] { "song", "earlier", "first", "second", "next" }, tracks.Select(t => t.FilePath));
+        }
+
+        // Slip 4 (N7): the File Doctor history grid shows a row per result.
+        [Fact]
+        public void FileDoctorHistoryGridShowsResults()
+        {
+            TestHome.Fresh();
+            SynchronizationContext.SetSynchronizationContext(new WindowsFormsSynchronizationContext());
+            var profile = new AppProfile();
+            using (var service = new FileDoctorService(_ => { }, () => profile))
+            using (var form = new Form())
+            {
+                string wav = Wav(Path.Combine(TestHome.Temp(), "a.wav"), 0.5);
+                service.AnalyzeAsync(wav, "test").Wait();
+                service.AnalyzeAsync(wav, "test").Wait();
+                var doctor = new FileDoctorControl(service, () => profile, () => { });
+                form.Controls.Add(doctor);
+                form.Show();
+                Application.DoEvents();
+                var grid = (DataGridView)Get(doctor, "results");
+                Assert.Equal(2, grid.Rows.Count);
+                Assert.Equal(wav, grid.Rows[0].Cells["FilePath"].Value);
+            }
+        }
+
+        // Slip 5 (N7): the archive of a track last written years ago survives KEEP FOR DAYS.
+        [Fact]
+        public void FreshArchiveOfOldTrackSurvivesRetention()
+        {
+            TestHome.Fresh();
+            string dir = TestHome.Temp(), mp3 = Path.Combine(dir, "old.mp3");
+            VoiceTrackAudioSession.EncodeStereoMp3(Wav(Path.Combine(dir, "old.wav"), 1), mp3, 128);
+            File.SetLastWriteTime(mp3, new DateTime(2015, 6, 1));
+            var profile = new AppProfile { FileDoctorArchiveFolder = TestHome.Temp(), FileDoctorArchiveRetention = "KEEP FOR DAYS", FileDoctorArchiveRetentionValue = 30 };
+            using (var service = new FileDoctorService(_ => { }, () => profile))
+            {
+                FileDoctorResult r = service.RepairAsync(mp3, "test").Result;
+                Assert.Equal("REPAIRED", r.FinalResult);
+                Assert.True(File.Exists(r.ArchivePath));
+            }
+        }
+    }
+}
