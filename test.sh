@@ -10,6 +10,6 @@ set +e
 xvfb-run -a mono "$runner" $dlls -noshadow -parallel none | tee /tmp/xunit-$$.log
 rc=${PIPESTATUS[0]}
 set -e
-awk '/Total: [0-9]+, Errors/ {gsub(",",""); t+=$3; e+=$5; f+=$7; s+=$9} END {printf "%d passed, %d failed, %d skipped\n", t-e-f-s, e+f, s}' /tmp/xunit-$$.log
+awk '/Total: +[0-9]+, Errors/ {gsub(",",""); t+=$3; e+=$5; f+=$7; s+=$9} END {printf "%d passed, %d failed, %d skipped\n", t-e-f-s, e+f, s}' /tmp/xunit-$$.log
 rm -f /tmp/xunit-$$.log
 exit $rc
