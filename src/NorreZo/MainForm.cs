@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.ComponentModel;
 using System.IO;
 using System.Linq;
@@ -23,6 +24,7 @@ namespace NorreZo
         internal readonly VoiceTrackControl VoiceTrack;
         internal readonly FileDoctorService FileDoctor;
         readonly ToolStripStatusLabel status = new ToolStripStatusLabel();
+        readonly Dictionary<TabPage, Control> proScreens = new Dictionary<TabPage, Control>();
 
         public MainForm()
         {
@@ -45,18 +47,19 @@ namespace NorreZo
             RefreshSchedule();
 
             VoiceTrack = new VoiceTrackControl(() => Profile, SaveProfile, Log, VoiceTrackContext, InsertTrack, recording => { }, ShowPlaylistViewer);
-            AddTab("VOICE TRACK", VoiceTrack);
-            AddTab("MUSIC BOX", new MusicBoxControl(Log) { Dock = DockStyle.Fill });
+            AddProTab("VOICE TRACK", VoiceTrack);
+            AddProTab("MUSIC BOX", new MusicBoxControl(Log) { Dock = DockStyle.Fill });
             FileDoctor = new FileDoctorService(Log, () => Profile);
             var doctor = new FileDoctorControl(FileDoctor, () => Profile, SaveProfile);
             doctor.ReloadSettings();
-            AddTab("FILE DOCTOR", doctor);
-            AddTab("AUDIO INSPECTOR", new AudioInspectorControl(FileDoctor));
+            AddProTab("FILE DOCTOR", doctor);
+            AddProTab("AUDIO INSPECTOR", new AudioInspectorControl(FileDoctor));
             AddTab("USER GUIDE", new TextBox { Multiline = true, ReadOnly = true, ScrollBars = ScrollBars.Both, WordWrap = true, Dock = DockStyle.Fill, Text = UserGuideText.Value });
 
             Controls.Add(Tabs);
             Controls.Add(new StatusStrip { Items = { status } });
-            FormClosed += (s, e) => FileDoctor.Dispose();
+            FormClosed += (s, e) => { FileDoctor.Dispose(); foreach (Control screen in proScreens.Values) if (screen.Parent == null) screen.Dispose(); };
+            Tabs.Selected += (s, e) => ShowProScreens();
         }
 
         /// <summary>
@@ -98,6 +101,40 @@ namespace NorreZo
             Tabs.TabPages.Add(page);
         }
 
+        // A Pro screen stands in its tab only while the licence is Pro or Station; in Light the tab
+        // holds a note with LICENSE / UPGRADE instead. The edition is read each time a tab is shown.
+        void AddProTab(string title, Control screen)
+        {
+            AddTab(title, LicenseGate.IsPro ? screen : ProNote(title));
+            proScreens[Tabs.TabPages[Tabs.TabPages.Count - 1]] = screen;
+        }
+
+        void ShowProScreens()
+        {
+            bool isPro = LicenseGate.IsPro;
+            foreach (var pro in proScreens)
+            {
+                if (pro.Key.Controls.Contains(pro.Value) == isPro) continue;
+                if (isPro) pro.Key.Controls[0].Dispose(); else pro.Key.Controls.Clear();
+                pro.Key.Controls.Add(isPro ? pro.Value : ProNote(pro.Key.Text));
+            }
+        }
+
+        static string ProNoteText(string feature) { return feature + " is a BrabeRix Pro feature. A Pro or Station license turns it on."; }
+
+        Control ProNote(string feature)
+        {
+            var upgrade = new Button { Text = "LICENSE / UPGRADE", AutoSize = true };
+            upgrade.Click += (s, e) => Upgrade();
+            return new FlowLayoutPanel { Dock = DockStyle.Fill, FlowDirection = FlowDirection.TopDown, Padding = new Padding(20), Controls = { new Label { Text = ProNoteText(feature), AutoSize = true }, upgrade } };
+        }
+
+        void Upgrade()
+        {
+            using (var form = new LicenseKeyForm(false)) form.ShowDialog(this);
+            ShowProScreens();
+        }
+
         static FlowLayoutPanel Bar(params (string text, Action click)[] buttons)
         {
             var bar = new FlowLayoutPanel { Dock = DockStyle.Top, Height = 40, Padding = new Padding(4) };
@@ -136,6 +173,11 @@ namespace NorreZo
         void Prelisten()
         {
             if (SelectedRow < 0) return;
+            if (!LicenseGate.IsPro)
+            {
+                if (MessageBox.Show(this, ProNoteText("PRELISTEN") + "\n\nOpen LICENSE / UPGRADE?", "BrabeRix Light", MessageBoxButtons.YesNo) == DialogResult.Yes) Upgrade();
+                return;
+            }
             try { VoiceTrack.PrelistenFile(Playlist[SelectedRow].FilePath); }
             catch (Exception ex) { Log("PRELISTEN: " + ex.Message); }
         }
@@ -187,6 +229,11 @@ namespace NorreZo
 
         internal bool SaveEvent(ScheduleEvent original, ScheduleEvent edited)
         {
+            if (original == null && !LicenseGate.IsPro && Profile.Schedule.Count >= 5)
+            {
+                MessageBox.Show(this, "BrabeRix Light allows five scheduled events. " + ProNoteText("An unlimited schedule"), "SCHEDULE");
+                return false;
+            }
             ScheduleEvent duplicate = ScheduleRules.FindDuplicate(Profile.Schedule.Where(x => x != original), edited);
             if (duplicate != null)
             {

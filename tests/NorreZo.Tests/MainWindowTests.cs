@@ -6,16 +6,31 @@ using System.Threading;
 using System.Threading.Tasks;
 using System.Windows.Forms;
 using System.Xml.Serialization;
+using BrabeRixLicensing;
 using NAudio.Wave;
 using Xunit;
 
 namespace NorreZo.Tests
 {
-    // Restores the thread's SynchronizationContext, which the window tests replace, after each test.
+    // Restores the thread's SynchronizationContext and the licence, which the window tests replace, after each test.
     public abstract class UiTest : IDisposable
     {
         readonly SynchronizationContext before = SynchronizationContext.Current;
-        public void Dispose() { SynchronizationContext.SetSynchronizationContext(before); }
+        readonly LicenseInfo licence = LicenseGate.Current;
+        public void Dispose() { SynchronizationContext.SetSynchronizationContext(before); LicenseGate.Current = licence; }
+
+        // Runs raise, closes the message box it shows, and returns that box's caption.
+        internal static string CloseMessageBox(Action raise)
+        {
+            string caption = null;
+            using (var timer = new System.Windows.Forms.Timer { Interval = 50 })
+            {
+                timer.Tick += (s, e) => { Form box = Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.GetType().Name == "MessageBoxForm"); if (box != null) { caption = box.Text; box.Close(); } };
+                timer.Start();
+                raise();
+            }
+            return caption;
+        }
     }
 
     public class MainWindowTests : UiTest
@@ -37,10 +52,11 @@ namespace NorreZo.Tests
             Assert.True(until(), "timed out");
         }
 
-        // A fresh home whose profile.xml holds the given profile, and the main window over it, shown.
-        static MainForm Open(AppProfile seed)
+        // A fresh home whose profile.xml holds the given profile, and the main window over it, shown, under the test's own licence.
+        static MainForm Open(AppProfile seed, LicenseEdition edition = LicenseEdition.Pro)
         {
             TestHome.Fresh();
+            LicenseGate.Current = new LicenseInfo { Edition = edition };
             SynchronizationContext.SetSynchronizationContext(new WindowsFormsSynchronizationContext());
             Directory.CreateDirectory(AppEdition.DataFolder);
             using (var fs = File.Create(MainForm.ProfilePath)) new XmlSerializer(typeof(AppProfile)).Serialize(fs, seed);
@@ -75,6 +91,45 @@ namespace NorreZo.Tests
                 Assert.False(form.MoveTrack(0, 2));
                 Assert.False(form.MoveTrack(-1, 0));
                 Assert.Equal(new[] { "two", "one" }, Saved().Playlist.Select(t => t.Title));
+            }
+        }
+
+        // N1 edition: in Light the Pro tabs hold the upgrade note, PRELISTEN plays nothing, a sixth new event is refused
+        // while an edit is saved; a Pro licence shows the screens at the next tab change.
+        [Fact]
+        public void LightLicenceKeepsProScreensBehindNote()
+        {
+            var seed = new AppProfile { Playlist = { T("one") } };
+            for (int i = 0; i < 5; i++) seed.Schedule.Add(new ScheduleEvent { Name = "E" + i, Hours = i.ToString() });
+            string speaker = TestHome.Temp();
+            using (MainForm form = Open(seed, LicenseEdition.Light))
+            {
+                foreach (TabPage page in form.Tabs.TabPages.Cast<TabPage>().Skip(2).Take(4))
+                {
+                    Control note = page.Controls.Cast<Control>().Single();
+                    Assert.Equal(page.Text + " is a BrabeRix Pro feature. A Pro or Station license turns it on.", note.Controls[0].Text);
+                    Assert.Equal("LICENSE / UPGRADE", note.Controls[1].Text);
+                }
+                Environment.SetEnvironmentVariable("NORREZO_STUB_SPEAKER", speaker);
+                try
+                {
+                    Assert.Equal("BrabeRix Light", CloseMessageBox(() => Bar(form, 0, "PRELISTEN").PerformClick()));
+                    Thread.Sleep(300);
+                    Application.DoEvents();
+                    Assert.Empty(Directory.GetFiles(speaker));
+                }
+                finally { Environment.SetEnvironmentVariable("NORREZO_STUB_SPEAKER", null); }
+
+                bool saved = true;
+                Assert.Equal("SCHEDULE", CloseMessageBox(() => saved = form.SaveEvent(null, new ScheduleEvent { Name = "Sixth", Hours = "9" })));
+                Assert.False(saved);
+                Assert.True(form.SaveEvent(form.Profile.Schedule[0], new ScheduleEvent { Name = "Edited", Hours = "0" }));
+                Assert.Equal(new[] { "Edited", "E1", "E2", "E3", "E4" }, Saved().Schedule.Select(e => e.Name));
+
+                LicenseGate.Current = new LicenseInfo { Edition = LicenseEdition.Station };
+                form.Tabs.SelectedIndex = 3;
+                Assert.IsType<MusicBoxControl>(form.Tabs.TabPages[3].Controls.Cast<Control>().Single());
+                Assert.Same(form.VoiceTrack, form.Tabs.TabPages[2].Controls[0]);
             }
         }
 
