@@ -246,7 +246,7 @@ namespace NorreZo
 			AddRow(fieldsGrid, 1, "Group", group);
 			whenGrid.Controls.Add(fields, 0, 5);
 			FlowLayoutPanel buttons = new FlowLayoutPanel { Dock = DockStyle.Fill, FlowDirection = FlowDirection.RightToLeft, Padding = new Padding(0, 6, 0, 0) };
-			Button save = new Button { Text = "Save", Width = 92, Height = 30, DialogResult = DialogResult.OK };
+			Button save = new Button { Text = "Save", Width = 92, Height = 30 };
 			Button cancel = new Button { Text = "Cancel", Width = 92, Height = 30, DialogResult = DialogResult.Cancel };
 			buttons.Controls.Add(save); buttons.Controls.Add(cancel); root.Controls.Add(buttons, 0, 3); AcceptButton = save; CancelButton = cancel;
 
@@ -306,8 +306,8 @@ namespace NorreZo
 			// Starts in the typed folder when it exists, otherwise the last one browsed; a
 			// cancelled pick changes nothing.
 			folder.Click += (a,b)=>{string p=FolderPicker.Pick(this,"Select audio folder",Directory.Exists(file.Text)?file.Text:LastBrowseFolder);if(!string.IsNullOrEmpty(p)){file.Text=p;LastBrowseFolder=p;}};
-			// Each failed check sets DialogResult to None, which keeps the dialog open although
-			// Save is its OK button.
+			// Save carries no DialogResult, so a failed check returns with the dialog still open;
+			// only a Save that passes every check sets OK and closes it.
 			save.Click += delegate { bool folderMode = action.Text == "Play Random File from Folder"; bool audio = action.Text == "Play Audio" || folderMode; bool playlist = action.Text == "Import Playlist", program = action.Text == "Run Program" || action.Text == "Run BAT File", usesFile = audio || playlist || program; if (string.IsNullOrWhiteSpace(name.Text)) { MessageBox.Show("Enter a task name."); DialogResult = DialogResult.None; return; }
 			// Verify the selected file or folder exists before saving
 			// instead of discovering it at the scheduled start time.
@@ -323,7 +323,7 @@ namespace NorreZo
 			// transfer the hours and repeat are cleared, and minute and second come from the
 			// disconnect time. The wait length is the number before the space, or 0 when waiting
 			// is off.
-			e.Name = name.Text.Trim(); e.Group = string.IsNullOrWhiteSpace(group.Text) ? "General" : group.Text.Trim(); e.Action = action.Text; e.FilePath = usesFile ? file.Text : ""; e.StartTime = DateTime.Today.Add(singleTime.Value.TimeOfDay); e.ConnectionReconnectTime = DateTime.Today.Add(reconnectTime.Value.TimeOfDay); e.Days = string.Join(",", days.CheckedItems.Cast<object>().Select(x => x.ToString()).ToArray()); e.Enabled = enabled.Checked; e.Interrupt = audio && interrupt.Checked; e.FadeBeforeInterrupt = e.Interrupt && fadeFirst.Checked; e.InterruptFadeSeconds = (int)fadeSeconds.Value; e.PlayWithoutCrossfade = audio && noCrossfade.Checked; e.OneShot = oneShot.Checked; e.IncludeInPrint = includePrint.Checked; e.HasRunDates = runDates.Checked; e.RunFrom = runFrom.Value.Date; e.RunUntil = runUntil.Value.Date; e.ClearPlaylistBeforeImport = playlist && clearFirst.Checked; e.ShuffleImportedPlaylist = playlist && shuffle.Checked; e.AddToAdReport = audio && isAd.Checked; e.ClientName = e.AddToAdReport ? client.Text.Trim() : ""; e.AdditionalClients = e.AddToAdReport ? new List<string>(moreClients) : new List<string>(); e.AdSpotSeconds = SelectedSpotSpacing(); e.MaximumWaitEnabled = audio && maximumWaitEnabled.Checked; e.MaximumWaitMinutes = e.MaximumWaitEnabled && int.TryParse((maximumWaitMinutes.Text ?? "").Split(' ')[0], out int waited) ? waited : 0; bool transfer = e.Action == "Connection Transfer"; e.RepeatMinutes = transfer ? 0 : (int)repeat.Value; e.Hours = transfer ? "" : string.Join(",", Enumerable.Range(0, 24).Where(h => hourChecks[h].Checked).Select(h => h.ToString()).ToArray()); e.Minute = transfer ? e.StartTime.Minute : (int)minute.Value; e.Second = transfer ? e.StartTime.Second : (int)second.Value; };
+			e.Name = name.Text.Trim(); e.Group = string.IsNullOrWhiteSpace(group.Text) ? "General" : group.Text.Trim(); e.Action = action.Text; e.FilePath = usesFile ? file.Text : ""; e.StartTime = DateTime.Today.Add(singleTime.Value.TimeOfDay); e.ConnectionReconnectTime = DateTime.Today.Add(reconnectTime.Value.TimeOfDay); e.Days = string.Join(",", days.CheckedItems.Cast<object>().Select(x => x.ToString()).ToArray()); e.Enabled = enabled.Checked; e.Interrupt = audio && interrupt.Checked; e.FadeBeforeInterrupt = e.Interrupt && fadeFirst.Checked; e.InterruptFadeSeconds = (int)fadeSeconds.Value; e.PlayWithoutCrossfade = audio && noCrossfade.Checked; e.OneShot = oneShot.Checked; e.IncludeInPrint = includePrint.Checked; e.HasRunDates = runDates.Checked; e.RunFrom = runFrom.Value.Date; e.RunUntil = runUntil.Value.Date; e.ClearPlaylistBeforeImport = playlist && clearFirst.Checked; e.ShuffleImportedPlaylist = playlist && shuffle.Checked; e.AddToAdReport = audio && isAd.Checked; e.ClientName = e.AddToAdReport ? client.Text.Trim() : ""; e.AdditionalClients = e.AddToAdReport ? new List<string>(moreClients) : new List<string>(); e.AdSpotSeconds = SelectedSpotSpacing(); e.MaximumWaitEnabled = audio && maximumWaitEnabled.Checked; e.MaximumWaitMinutes = e.MaximumWaitEnabled && int.TryParse((maximumWaitMinutes.Text ?? "").Split(' ')[0], out int waited) ? waited : 0; bool transfer = e.Action == "Connection Transfer"; e.RepeatMinutes = transfer ? 0 : (int)repeat.Value; e.Hours = transfer ? "" : string.Join(",", Enumerable.Range(0, 24).Where(h => hourChecks[h].Checked).Select(h => h.ToString()).ToArray()); e.Minute = transfer ? e.StartTime.Minute : (int)minute.Value; e.Second = transfer ? e.StartTime.Second : (int)second.Value; DialogResult = DialogResult.OK; };
 		}
 
 		/// <summary>Applies the host theme's colors to the whole dialog,
@@ -374,8 +374,8 @@ namespace NorreZo
 				{
 					Button b = (Button)c;
 					b.FlatStyle = FlatStyle.Flat; b.FlatAppearance.BorderColor = themeMuted;
-					// The OK button is the primary action and gets the accent color.
-					bool primary = b.DialogResult == DialogResult.OK;
+					// The OK button (Save, the accept button) is the primary action and gets the accent color.
+					bool primary = b.DialogResult == DialogResult.OK || b == AcceptButton;
 					b.BackColor = primary ? themeAccent : themeInput; b.ForeColor = primary ? ContrastOn(themeAccent) : themeText;
 					// The HashSet makes sure each button gets only one Paint handler, even when
 					// ThemeTree runs again over the same controls.

@@ -21,11 +21,11 @@ namespace NorreZo
         }
         protected override void OnPaint(PaintEventArgs e)
         {
-            // Dots are drawn in two columns every 5 pixels, starting 6 pixels down, and stop while
-            // a full 2-pixel dot still fits 4 pixels above the bottom. At the default height of 40
-            // that gives seven rows.
+            // Dots are drawn in two columns every 5 pixels, starting 6 pixels down; the last row
+            // starts at most 4 pixels above the bottom. At the default height of 40 that gives
+            // seven rows (6, 11, ... 36).
             using (var dot = new SolidBrush(Color.FromArgb(150, 128, 128, 128)))
-                for (int y = 6; y + 2 < Height - 4; y += 5) { e.Graphics.FillRectangle(dot, 1, y, 2, 2); e.Graphics.FillRectangle(dot, 5, y, 2, 2); }
+                for (int y = 6; y <= Height - 4; y += 5) { e.Graphics.FillRectangle(dot, 1, y, 2, 2); e.Graphics.FillRectangle(dot, 5, y, 2, 2); }
         }
     }
 

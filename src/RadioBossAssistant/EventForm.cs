@@ -92,7 +92,7 @@ namespace RadioBossAssistant {
    optionsGroup.Controls.Add(q); table.Controls.Add(optionsGroup,1,1);
    var identity=new GroupBox{Text="Task information",Dock=DockStyle.Fill}; var it=new TableLayoutPanel{Dock=DockStyle.Fill,ColumnCount=2,ColumnStyles={new ColumnStyle(SizeType.Absolute,90),new ColumnStyle(SizeType.Percent,100)},Controls={{new Label{Text="Task name",AutoSize=true},0,0}}};
    name.Dock=DockStyle.Top; it.Controls.Add(name,1,0); it.Controls.Add(new Label{Text="Group",AutoSize=true},0,1); group.Dock=DockStyle.Top; it.Controls.Add(group,1,1); identity.Controls.Add(it); table.SetColumnSpan(identity,2); table.Controls.Add(identity,0,2);
-   var buttons=new FlowLayoutPanel{FlowDirection=FlowDirection.RightToLeft,Dock=DockStyle.Fill}; var ok=new Button{Text="OK",DialogResult=DialogResult.OK,Width=90}; var cancel=new Button{Text="Cancel",DialogResult=DialogResult.Cancel,Width=90}; buttons.Controls.Add(ok); buttons.Controls.Add(cancel); table.SetColumnSpan(buttons,2); table.Controls.Add(buttons,0,3);
+   var buttons=new FlowLayoutPanel{FlowDirection=FlowDirection.RightToLeft,Dock=DockStyle.Fill}; var ok=new Button{Text="OK",Width=90}; var cancel=new Button{Text="Cancel",DialogResult=DialogResult.Cancel,Width=90}; buttons.Controls.Add(ok); buttons.Controls.Add(cancel); table.SetColumnSpan(buttons,2); table.Controls.Add(buttons,0,3);
    Controls.Add(table); AcceptButton=ok; CancelButton=cancel; ok.Click+=Save;
    // The form loads only after every control exists, because LoadEvent sets checked states and
    // numeric values on them.
@@ -146,7 +146,7 @@ namespace RadioBossAssistant {
   /// </summary>
   void ApplyEmbeddedSuggestion(object sender,EventArgs args){ var item=suggestedTimes.SelectedItem as EmbeddedSuggestion; if(item == null)return; for(int i=0;i<24;i++)hours.SetItemChecked(i,i==item.Time.Hours); minute.Text=item.Time.Minutes.ToString("00"); second.Text="0"; hoursMode.Checked=true; for(int d=0;d<7;d++)days[d].Checked=item.FreeDays[d]; }
   /// <summary>
-  /// Validation returns with DialogResult set to None so the dialog stays open. The fields written
+  /// Validation returns before DialogResult is set to OK, so the dialog stays open. The fields written
   /// before a later check fails (the hours, minute and second checks) are already changed on ev
   /// even when the dialog is then cancelled. UseDaysOfWeek is always written as "1".
   /// </summary>
@@ -158,7 +158,7 @@ if(hoursMode.Checked){char[] h=new string('0',24).ToCharArray();foreach(int i in
  // Minutes are saved with two digits and seconds without padding. LoadEvent reads both back with
  // int parsing in FindEmbeddedSuggestions, so either form is accepted.
  ev.Set("Hours",new string(h));ev.Set("Minutes",m.ToString("00"));ev.Set("Seconds",sec.ToString());ev.Set("TimeType","1");}
-else{DateTime dt=DateTime.Today.Add(singleTime.Value.TimeOfDay);ev.Set("DateTime",dt.ToString("yyyy-MM-dd HH:mm:ss"));ev.Set("Hours","");ev.Set("Minutes","");ev.Set("Seconds","");ev.Set("TimeType","0");}}
+else{DateTime dt=DateTime.Today.Add(singleTime.Value.TimeOfDay);ev.Set("DateTime",dt.ToString("yyyy-MM-dd HH:mm:ss"));ev.Set("Hours","");ev.Set("Minutes","");ev.Set("Seconds","");ev.Set("TimeType","0");}DialogResult=DialogResult.OK;}
   /// <summary>
   /// Picking a file also refreshes the estimated length quietly, without any message box.
   /// </summary>

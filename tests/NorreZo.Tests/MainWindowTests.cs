@@ -8,6 +8,7 @@ using System.Windows.Forms;
 using System.Xml.Serialization;
 using BrabeRixLicensing;
 using NAudio.Wave;
+using TestSupport;
 using Xunit;
 
 namespace NorreZo.Tests
@@ -18,19 +19,6 @@ namespace NorreZo.Tests
         readonly SynchronizationContext before = SynchronizationContext.Current;
         readonly LicenseInfo licence = LicenseGate.Current;
         public void Dispose() { SynchronizationContext.SetSynchronizationContext(before); LicenseGate.Current = licence; }
-
-        // Runs raise, closes the message box it shows, and returns that box's caption.
-        internal static string CloseMessageBox(Action raise)
-        {
-            string caption = null;
-            using (var timer = new System.Windows.Forms.Timer { Interval = 50 })
-            {
-                timer.Tick += (s, e) => { Form box = Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.GetType().Name == "MessageBoxForm"); if (box != null) { caption = box.Text; box.Close(); } };
-                timer.Start();
-                raise();
-            }
-            return caption;
-        }
     }
 
     public class MainWindowTests : UiTest
@@ -113,7 +101,7 @@ namespace NorreZo.Tests
                 Environment.SetEnvironmentVariable("NORREZO_STUB_SPEAKER", speaker);
                 try
                 {
-                    Assert.Equal("BrabeRix Light", CloseMessageBox(() => Bar(form, 0, "PRELISTEN").PerformClick()));
+                    Assert.StartsWith("PRELISTEN is a BrabeRix Pro feature.", ModalDialog.Messages(() => Bar(form, 0, "PRELISTEN").PerformClick()).Single());
                     Thread.Sleep(300);
                     Application.DoEvents();
                     Assert.Empty(Directory.GetFiles(speaker));
@@ -121,7 +109,7 @@ namespace NorreZo.Tests
                 finally { Environment.SetEnvironmentVariable("NORREZO_STUB_SPEAKER", null); }
 
                 bool saved = true;
-                Assert.Equal("SCHEDULE", CloseMessageBox(() => saved = form.SaveEvent(null, new ScheduleEvent { Name = "Sixth", Hours = "9" })));
+                Assert.StartsWith("BrabeRix Light allows five scheduled events.", ModalDialog.Messages(() => saved = form.SaveEvent(null, new ScheduleEvent { Name = "Sixth", Hours = "9" })).Single());
                 Assert.False(saved);
                 Assert.True(form.SaveEvent(form.Profile.Schedule[0], new ScheduleEvent { Name = "Edited", Hours = "0" }));
                 Assert.Equal(new[] { "Edited", "E1", "E2", "E3", "E4" }, Saved().Schedule.Select(e => e.Name));
@@ -255,7 +243,7 @@ namespace NorreZo.Tests
             }
         }
 
-        static Button Find(Control c, string text) =>
+        internal static Button Find(Control c, string text) =>
             c.Controls.Cast<Control>().Select(x => x is Button b && b.Text == text ? b : Find(x, text)).FirstOrDefault(x => x != null);
     }
 }

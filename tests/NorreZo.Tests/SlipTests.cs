@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Drawing;
 using System.IO;
 using System.Linq;
 using System.Reflection;
@@ -8,6 +9,7 @@ using System.Windows.Forms;
 using Microsoft.Web.WebView2.Core;
 using NAudio.CoreAudioApi;
 using NAudio.Wave;
+using TestSupport;
 using Xunit;
 using static NorreZo.Tests.MainWindowTests;
 
@@ -123,6 +125,40 @@ namespace NorreZo.Tests
                 FileDoctorResult r = service.RepairAsync(mp3, "test").Result;
                 Assert.Equal("REPAIRED", r.FinalResult);
                 Assert.True(File.Exists(r.ArchivePath));
+            }
+        }
+
+        // Slip 6 (N9): Save with an empty name shows its message and leaves the dialog open with what was typed; a name then saves and closes it.
+        [Fact]
+        public void ScheduleDialogStaysOpenWhenSaveRefuses()
+        {
+            string audio = Path.Combine(TestHome.Temp(), "news.mp3");
+            File.WriteAllText(audio, "x");
+            var ev = new ScheduleEvent();
+            bool openAfterRefusal = false;
+            using (var dialog = new ModernScheduleDialog(ev, new string[0], new string[0]))
+            {
+                TextBox name = (TextBox)Get(dialog, "name"), file = (TextBox)Get(dialog, "file");
+                Button save = Find(dialog, "Save");
+                var messages = ModalDialog.Show(dialog, () => { file.Text = audio; save.PerformClick(); },
+                    () => { openAfterRefusal = dialog.Visible && file.Text == audio; name.Text = "News"; save.PerformClick(); });
+                Assert.Equal(new[] { "Enter a task name." }, messages);
+                Assert.True(openAfterRefusal);
+                Assert.Equal(DialogResult.OK, dialog.DialogResult);
+            }
+            Assert.Equal(new[] { "News", audio }, new[] { ev.Name, ev.FilePath });
+        }
+
+        // Slip 7 (N27): a header grip of the default 40 pixels draws seven rows of dots.
+        [Fact]
+        public void HeaderGripDrawsSevenRows()
+        {
+            using (var grip = new HeaderGrip())
+            using (var bitmap = new Bitmap(grip.Width, grip.Height))
+            {
+                grip.DrawToBitmap(bitmap, new Rectangle(0, 0, grip.Width, grip.Height));
+                Func<int, bool> dot = y => bitmap.GetPixel(1, y) != bitmap.GetPixel(0, y);
+                Assert.Equal(7, Enumerable.Range(1, grip.Height - 1).Count(y => dot(y) && !dot(y - 1)));
             }
         }
     }

@@ -94,7 +94,7 @@ public class JobTests {
    U.F<ComboBox>(f, "expirationMode").SelectedIndex = 1;
    U.F<CheckBox>(f, "enabled").Checked = false;
    U.Handler(f, "Save");
-   Assert.Equal(DialogResult.None, f.DialogResult);
+   Assert.Equal(DialogResult.OK, f.DialogResult);
   }
   Assert.Equal(new[] { "LOCAL NEWS", "0100010", "000000001000000000001000", "07", "30", "165", "1", "0", "0" },
    U.Vals(ev, new[] { "TaskName", "Days", "Hours", "Minutes", "Seconds", "MaxTimeWaitSec", "DelTaskUseDate", "DelTask", "EnabledEvent" }));

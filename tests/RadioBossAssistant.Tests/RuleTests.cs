@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Windows.Forms;
+using TestSupport;
 using Xunit;
 
 namespace RadioBossAssistant.Tests {
@@ -112,6 +113,18 @@ public class RuleTests {
   }
   Assert.Equal(new[] { hours, m, s, type }, U.Vals(ev, "Hours", "Minutes", "Seconds", "TimeType"));
   if (!hoursMode) Assert.Equal(DateTime.Today.ToString("yyyy-MM-dd") + " 07:45:10", ev.Get("DateTime"));
+ }
+
+ // OK with an empty task name shows its message and leaves the dialog open with what was typed; a name then saves and closes it.
+ [Fact] public void EventForm_OK_refused_keeps_the_dialog_open() {
+  var ev = U.Ev("NEWS;{ok};08:00"); bool openAfterRefusal = false;
+  using (var f = new EventForm(ev)) {
+   TextBox name = U.F<TextBox>(f, "name"), source = U.F<TextBox>(f, "source"); var ok = (Button)f.AcceptButton;
+   var messages = ModalDialog.Show(f, () => { name.Text = ""; source.Text = "C:\\x.mp3"; ok.PerformClick(); },
+    () => { openAfterRefusal = f.Visible && source.Text == "C:\\x.mp3"; name.Text = "LOCAL"; ok.PerformClick(); });
+   Assert.Equal(new[] { "Enter a task name." }, messages); Assert.True(openAfterRefusal); Assert.Equal(DialogResult.OK, f.DialogResult);
+  }
+  Assert.Equal(new[] { "LOCAL", "C:\\x.mp3" }, U.Vals(ev, "TaskName", "FileName"));
  }
 
  [Theory]
