@@ -94,19 +94,19 @@ namespace NorreZo
             status.Text = line;
         }
 
-        void AddTab(string title, params Control[] parts)
+        TabPage AddTab(string title, params Control[] parts)
         {
             var page = new TabPage(title);
             page.Controls.AddRange(parts);
             Tabs.TabPages.Add(page);
+            return page;
         }
 
         // A Pro screen stands in its tab only while the licence is Pro or Station; in Light the tab
         // holds a note with LICENSE / UPGRADE instead. The edition is read each time a tab is shown.
         void AddProTab(string title, Control screen)
         {
-            AddTab(title, LicenseGate.IsPro ? screen : ProNote(title));
-            proScreens[Tabs.TabPages[Tabs.TabPages.Count - 1]] = screen;
+            proScreens[AddTab(title, LicenseGate.IsPro ? screen : ProNote(title))] = screen;
         }
 
         void ShowProScreens()
