@@ -33,6 +33,8 @@ namespace RadioBossAssistant {
    var timeGroup=new GroupBox{Text="Time and day",Dock=DockStyle.Fill};
    var p=new FlowLayoutPanel{FlowDirection=FlowDirection.TopDown,WrapContents=false,Dock=DockStyle.Fill,AutoScroll=true,Padding=new Padding(6)};
    hoursMode.Text="Hours"; singleMode.Text="Single time";
+   // The two buttons sit in different rows, so each clears the other when it is checked.
+   hoursMode.CheckedChanged+=(sx,ex)=>{if(hoursMode.Checked)singleMode.Checked=false;}; singleMode.CheckedChanged+=(sx,ex)=>{if(singleMode.Checked)hoursMode.Checked=false;};
    var minuteRow=new FlowLayoutPanel{AutoSize=true,WrapContents=false,Controls={hoursMode,new Label{Text="Minutes",AutoSize=true,Padding=new Padding(20,4,0,0)}}}; minute.Width=58; minuteRow.Controls.Add(minute);
    minuteRow.Controls.Add(new Label{Text="Seconds",AutoSize=true,Padding=new Padding(12,4,0,0)}); second.Width=58; minuteRow.Controls.Add(second); p.Controls.Add(minuteRow);
    hours.Height=205; hours.Width=410; hours.MultiColumn=true; hours.ColumnWidth=62; for(int x=0;x<24;x++) hours.Items.Add(x.ToString("00")); p.Controls.Add(hours);
@@ -133,28 +135,31 @@ namespace RadioBossAssistant {
   /// <summary>
   /// Suggests start times on a 5-minute grid over the day, for the checked weekdays or all seven if
   /// none is checked. A slot is open on a day when no other enabled event for that day has a start
-  /// time in [t-buffer, t+duration+buffer]. Example: t=600 (10:00), duration 30, buffer 10 blocks
-  /// starts from 9:50 to 10:40 inclusive. The event being edited (editingIndex) is skipped so it
-  /// never blocks its own slot. Only start times of other events are compared, not their lengths.
+  /// time in [t-buffer, t+duration+buffer], counted around midnight. Example: t=600 (10:00), duration
+  /// 30, buffer 10 blocks starts from 9:50 to 10:40 inclusive. The event being edited (editingIndex)
+  /// is skipped so it never blocks its own slot. Only start times of other events are compared, not their lengths.
   /// Results put slots open on the most days first, then the ones nearest the current first checked
   /// hour and minute, capped at 30.
   /// </summary>
-  void FindEmbeddedSuggestions(object sender,EventArgs args){ suggestedTimes.Items.Clear(); var selectedDays=new bool[7]; bool any=false; for(int i=0;i<7;i++){selectedDays[i]=days[i].Checked;any|=selectedDays[i];} if(!any)for(int i=0;i<7;i++)selectedDays[i]=true; int currentHour=0; foreach(int h in hours.CheckedIndices) { currentHour=h; break; } int curr; int.TryParse(minute.Text,out curr); double current=currentHour*60+Math.Max(0,Math.Min(59,curr)); int duration=(int)suggestedDuration.Value; int buffer=(int)suggestedBuffer.Value; var candidates=new System.Collections.Generic.List<EmbeddedSuggestion>(); for(int t=0;t<1440;t+=5) { var free=new bool[7]; int freeCount=0; for(int day=0;day<7;day++){ if(!selectedDays[day]) continue; bool dayFree=true; for(int e=0;e<schedule.Count;e++){ if(!dayFree)break; if(e==editingIndex || !schedule[e].Bool("EnabledEvent")) continue; var eventDays=schedule[e].Get("Days","0000000").PadRight(7,'0'); if(eventDays[day]!='1') continue; foreach(TimeSpan est in schedule[e].Times()) if(est.TotalMinutes>=t-buffer && est.TotalMinutes<=t+duration+buffer){dayFree=false;break;} } free[day]=dayFree; if(dayFree)freeCount++; } if(freeCount==0)continue; double distance=Math.Abs(t-current); distance=Math.Min(distance,1440-distance); candidates.Add(new EmbeddedSuggestion{Time=TimeSpan.FromMinutes(t),FreeDays=free,DayCount=freeCount,Distance=distance,Duration=duration}); } foreach(var item in candidates.OrderByDescending(x=>x.DayCount).ThenBy(x=>x.Distance).Take(30))suggestedTimes.Items.Add(item); if(suggestedTimes.Items.Count==0)MessageBox.Show("No open time was found with this duration and buffer. Try a shorter duration, smaller buffer, or different weekdays.","Suggested times"); else suggestedTimes.SelectedIndex=0; }
+  void FindEmbeddedSuggestions(object sender,EventArgs args){ suggestedTimes.Items.Clear(); var selectedDays=new bool[7]; bool any=false; for(int i=0;i<7;i++){selectedDays[i]=days[i].Checked;any|=selectedDays[i];} if(!any)for(int i=0;i<7;i++)selectedDays[i]=true; int currentHour=0; foreach(int h in hours.CheckedIndices) { currentHour=h; break; } int curr; int.TryParse(minute.Text,out curr); double current=currentHour*60+Math.Max(0,Math.Min(59,curr)); int duration=(int)suggestedDuration.Value; int buffer=(int)suggestedBuffer.Value; var candidates=new System.Collections.Generic.List<EmbeddedSuggestion>(); for(int t=0;t<1440;t+=5) { var free=new bool[7]; int freeCount=0; for(int day=0;day<7;day++){ if(!selectedDays[day]) continue; bool dayFree=true; for(int e=0;e<schedule.Count;e++){ if(!dayFree)break; if(e==editingIndex || !schedule[e].Bool("EnabledEvent")) continue; var eventDays=schedule[e].Get("Days","0000000").PadRight(7,'0'); if(eventDays[day]!='1') continue; foreach(TimeSpan est in schedule[e].Times()){ double after=((est.TotalMinutes-t)%1440+1440)%1440; if(after>=1440-buffer || after<=duration+buffer){dayFree=false;break;} } } free[day]=dayFree; if(dayFree)freeCount++; } if(freeCount==0)continue; double distance=Math.Abs(t-current); distance=Math.Min(distance,1440-distance); candidates.Add(new EmbeddedSuggestion{Time=TimeSpan.FromMinutes(t),FreeDays=free,DayCount=freeCount,Distance=distance,Duration=duration}); } foreach(var item in candidates.OrderByDescending(x=>x.DayCount).ThenBy(x=>x.Distance).Take(30))suggestedTimes.Items.Add(item); if(suggestedTimes.Items.Count==0)MessageBox.Show("No open time was found with this duration and buffer. Try a shorter duration, smaller buffer, or different weekdays.","Suggested times"); else suggestedTimes.SelectedIndex=0; }
   /// <summary>
   /// Choosing a suggestion switches to hours mode with exactly one hour checked and seconds set to
   /// 0. The weekday boxes are replaced with the days on which that slot was found open.
   /// </summary>
   void ApplyEmbeddedSuggestion(object sender,EventArgs args){ var item=suggestedTimes.SelectedItem as EmbeddedSuggestion; if(item == null)return; for(int i=0;i<24;i++)hours.SetItemChecked(i,i==item.Time.Hours); minute.Text=item.Time.Minutes.ToString("00"); second.Text="0"; hoursMode.Checked=true; for(int d=0;d<7;d++)days[d].Checked=item.FreeDays[d]; }
   /// <summary>
-  /// Validation returns before DialogResult is set to OK, so the dialog stays open. The fields written
-  /// before a later check fails (the hours, minute and second checks) are already changed on ev
-  /// even when the dialog is then cancelled. UseDaysOfWeek is always written as "1".
+  /// Validation returns before DialogResult is set to OK, so the dialog stays open. Every check runs
+  /// before ev is written, so a refused and then cancelled edit leaves the event unchanged.
+  /// UseDaysOfWeek is always written as "1".
   /// </summary>
-  void Save(object s,EventArgs e){if(String.IsNullOrWhiteSpace(name.Text)){MessageBox.Show("Enter a task name.");DialogResult=DialogResult.None;return;}if(String.IsNullOrWhiteSpace(source.Text)){MessageBox.Show("Choose a file or enter a command.");DialogResult=DialogResult.None;return;}ev.Set("FileName",source.Text.Trim());ev.Set("TaskName",name.Text.Trim());ev.Set("GroupName",group.Text.Trim());ev.Set("EnabledEvent",enabled.Checked?"1":"0");ev.Set("Immediately",immediate.Checked?"1":"0");ev.Set("Enqueue",enqueue.Checked?"1":"0");ev.Set("ClearPlaylist",clear.Checked?"1":"0");ev.Set("Above",overlay.Checked?"1":"0");ev.Set("UseFillers",useFillers.Checked?"1":"0");ev.Set("FillersSource",fillers.Text.Trim());ev.Set("Days",new string(days.Select(x=>x.Checked?'1':'0').ToArray()));ev.Set("UseDaysOfWeek","1");SaveAdvanced();
+  void Save(object s,EventArgs e){if(String.IsNullOrWhiteSpace(name.Text)){MessageBox.Show("Enter a task name.");DialogResult=DialogResult.None;return;}if(String.IsNullOrWhiteSpace(source.Text)){MessageBox.Show("Choose a file or enter a command.");DialogResult=DialogResult.None;return;}
 // An hours-mode event needs at least one checked hour. The mask is written with the same 24
 // positions that LoadEvent reads.
-if(hoursMode.Checked){char[] h=new string('0',24).ToCharArray();foreach(int i in hours.CheckedIndices)h[i]='1';if(!h.Contains('1')){MessageBox.Show("Select at least one hour.");DialogResult=DialogResult.None;return;}
- int m,sec;if(!int.TryParse(minute.Text,out m)||m<0||m>59||!int.TryParse(second.Text,out sec)||sec<0||sec>59){MessageBox.Show("Minutes and seconds must be 0–59.");DialogResult=DialogResult.None;return;}
+char[] h=new string('0',24).ToCharArray(); int m=0,sec=0;
+if(hoursMode.Checked){foreach(int i in hours.CheckedIndices)h[i]='1';if(!h.Contains('1')){MessageBox.Show("Select at least one hour.");DialogResult=DialogResult.None;return;}
+ if(!int.TryParse(minute.Text,out m)||m<0||m>59||!int.TryParse(second.Text,out sec)||sec<0||sec>59){MessageBox.Show("Minutes and seconds must be 0–59.");DialogResult=DialogResult.None;return;}}
+ev.Set("FileName",source.Text.Trim());ev.Set("TaskName",name.Text.Trim());ev.Set("GroupName",group.Text.Trim());ev.Set("EnabledEvent",enabled.Checked?"1":"0");ev.Set("Immediately",immediate.Checked?"1":"0");ev.Set("Enqueue",enqueue.Checked?"1":"0");ev.Set("ClearPlaylist",clear.Checked?"1":"0");ev.Set("Above",overlay.Checked?"1":"0");ev.Set("UseFillers",useFillers.Checked?"1":"0");ev.Set("FillersSource",fillers.Text.Trim());ev.Set("Days",new string(days.Select(x=>x.Checked?'1':'0').ToArray()));ev.Set("UseDaysOfWeek","1");SaveAdvanced();
+if(hoursMode.Checked){
  // Minutes are saved with two digits and seconds without padding. LoadEvent reads both back with
  // int parsing in FindEmbeddedSuggestions, so either form is accepted.
  ev.Set("Hours",new string(h));ev.Set("Minutes",m.ToString("00"));ev.Set("Seconds",sec.ToString());ev.Set("TimeType","1");}

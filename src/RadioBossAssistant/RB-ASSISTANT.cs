@@ -38,14 +38,15 @@ public sealed class MainForm:Form{
   Controls.Add(bar);
 
   // Top is set to the bar height; the split is brought to front so docked Fill lays out below the
-  // toolbar.
-  var split=new SplitContainer{Dock=DockStyle.Fill,Orientation=Orientation.Horizontal,SplitterDistance=445,Top=bar.Height};
+  // toolbar. The splitter distance is set once the split has its size in the form (below), since a
+  // new split is only 100 px high and cannot hold 445.
+  var split=new SplitContainer{Dock=DockStyle.Fill,Orientation=Orientation.Horizontal,Top=bar.Height};
   ConfigureGrid(grid);grid.CellDoubleClick+=(a,b)=>EditEvent(null,null);split.Panel1.Controls.Add(grid);
   ConfigureAlerts(alerts);split.Panel2.Controls.Add(alerts);
   Controls.Add(split);split.BringToFront();
 
   var statusStrip=new StatusStrip{Items={status}};
-  Controls.Add(statusStrip);
+  Controls.Add(statusStrip);split.SplitterDistance=445;
   status.Text="Open an SDL file or add an event.";
   if(!string.IsNullOrEmpty(startupPath))LoadPath(startupPath);
  }
@@ -66,10 +67,10 @@ public sealed class MainForm:Form{
  void ConfigureGrid(DataGridView g){g.Dock=DockStyle.Fill;g.ReadOnly=true;g.AllowUserToAddRows=false;g.SelectionMode=DataGridViewSelectionMode.FullRowSelect;g.MultiSelect=false;g.AutoSizeColumnsMode=DataGridViewAutoSizeColumnsMode.Fill;g.Columns.Add("Enabled","On");g.Columns.Add("Name","Task name");g.Columns.Add("Group","Group");g.Columns.Add("Days","Days");g.Columns.Add("Times","Start time(s)");g.Columns.Add("Action","Playlist / track / command");g.Columns[0].FillWeight=30;g.Columns[1].FillWeight=85;g.Columns[2].FillWeight=60;g.Columns[3].FillWeight=55;g.Columns[4].FillWeight=120;g.Columns[5].FillWeight=180;}
  void ConfigureAlerts(DataGridView g){g.Dock=DockStyle.Fill;g.ReadOnly=true;g.AllowUserToAddRows=false;g.SelectionMode=DataGridViewSelectionMode.FullRowSelect;g.AutoSizeColumnsMode=DataGridViewAutoSizeColumnsMode.Fill;g.Columns.Add("Severity","Level");g.Columns.Add("Event","Event(s)");g.Columns.Add("Message","Alert / recommendation");g.Columns[0].FillWeight=25;g.Columns[1].FillWeight=75;g.Columns[2].FillWeight=200;}
  /// <summary>
- /// Grid rows are rebuilt in list order, so a row index equals its index in events; SelectedIndex
- /// and the edit, duplicate and delete actions depend on that. Validation runs after every refresh.
+ /// Grid rows are rebuilt in list order, each tagged with its event, so SelectedIndex and the edit,
+ /// duplicate and delete actions find the event even after a column sort. Validation runs after every refresh.
  /// </summary>
- void RefreshAll(){grid.Rows.Clear();foreach(var e in events)grid.Rows.Add(e.Bool("EnabledEvent")?"Yes":"No",e.Name,e.Get("GroupName",""),e.DaysText,e.TimesText,e.Get("FileName",""));ValidateNow(null,null);status.Text=events.Count+" event(s)"+(string.IsNullOrEmpty(currentPath)?"":" — "+currentPath);}
+ void RefreshAll(){grid.Rows.Clear();foreach(var e in events)grid.Rows[grid.Rows.Add(e.Bool("EnabledEvent")?"Yes":"No",e.Name,e.Get("GroupName",""),e.DaysText,e.TimesText,e.Get("FileName",""))].Tag=e;ValidateNow(null,null);status.Text=events.Count+" event(s)"+(string.IsNullOrEmpty(currentPath)?"":" — "+currentPath);}
  /// <summary>
  /// An empty schedule is cleared without asking; the file on disk is never touched.
  /// </summary>
@@ -95,7 +96,7 @@ public sealed class MainForm:Form{
  /// <summary>
  /// MultiSelect is off, so at most one row is selected; -1 means none.
  /// </summary>
- int SelectedIndex{get{return grid.SelectedRows.Count==0?-1:grid.SelectedRows[0].Index;}}
+ int SelectedIndex{get{return grid.SelectedRows.Count==0?-1:events.IndexOf(grid.SelectedRows[0].Tag as SdlEvent);}}
  /// <summary>
  /// Passing -1 marks a new event; it joins the list only on OK, so a cancel discards it.
  /// </summary>

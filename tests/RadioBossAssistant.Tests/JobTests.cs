@@ -62,6 +62,10 @@ public class JobTests {
    Assert.NotEqual(events[0].Get("ID"), events[2].Get("ID"));
    Assert.Contains(alerts.Rows.Cast<DataGridViewRow>(), r => (string)r.Cells[0].Value == "ERROR" && ((string)r.Cells[2].Value).StartsWith("Duplicate source"));
    Assert.Equal("● Alerts found", U.F<Label>(f, "validationIndicator").Text);
+   // After a column sort the selected row still names its own event.
+   grid.Sort(grid.Columns[1], System.ComponentModel.ListSortDirection.Ascending); grid.ClearSelection(); grid.Rows[0].Selected = true;
+   Assert.Equal("ID", grid.Rows[0].Cells[1].Value);
+   Assert.Equal(1, (int)typeof(MainForm).GetProperty("SelectedIndex", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(f));
    events.Clear(); U.Call(f, "RefreshAll");
    U.Handler(f, "ClearDisplay"); // empty schedule: cleared without asking
    Assert.Empty(grid.Rows.Cast<DataGridViewRow>());

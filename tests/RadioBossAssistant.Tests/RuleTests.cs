@@ -99,15 +99,16 @@ public class RuleTests {
  }
 
  [Theory]
- [InlineData(true, "0", "0", "000000000000000000000100", "00", "0", "1")]
- [InlineData(true, "59", "59", "000000000000000000000100", "59", "59", "1")]
- [InlineData(false, "99", "x", "", "", "", "0")] // single time: hours and minute boxes are not checked
- public void EventForm_Save_writes_hours_or_single_time(bool hoursMode, string min, string sec, string hours, string m, string s, string type) {
-  var ev = U.Ev("A;Connect;21:00;TimeType=0;DateTime=2020-02-02 07:45:10");
+ [InlineData("0", true, "0", "0", "000000000000000000000100", "00", "0", "1")]
+ [InlineData("0", true, "59", "59", "000000000000000000000100", "59", "59", "1")]
+ [InlineData("0", false, "99", "x", "", "", "", "0")] // single time: hours and minute boxes are not checked
+ [InlineData("1", false, "0", "0", "", "", "", "0")] // an hours event switched to single time
+ public void EventForm_Save_writes_hours_or_single_time(string start, bool hoursMode, string min, string sec, string hours, string m, string s, string type) {
+  var ev = U.Ev("A;Connect;21:00;TimeType=" + start + ";DateTime=2020-02-02 07:45:10");
   using (var f = new EventForm(ev)) {
-   Assert.True(U.F<RadioButton>(f, "singleMode").Checked);
+   Assert.Equal(start == "0", U.F<RadioButton>(f, "singleMode").Checked);
    U.F<RadioButton>(f, hoursMode ? "hoursMode" : "singleMode").Checked = true;
-   if (!hoursMode) U.F<CheckedListBox>(f, "hours").SetItemChecked(21, false);
+   if (!hoursMode && start == "0") U.F<CheckedListBox>(f, "hours").SetItemChecked(21, false);
    U.F<TextBox>(f, "minute").Text = min; U.F<TextBox>(f, "second").Text = sec;
    U.Handler(f, "Save");
   }
