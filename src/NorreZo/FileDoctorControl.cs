@@ -112,9 +112,9 @@ namespace NorreZo
  /// <summary>
  /// The extension set matches the file dialog filter, compared without regard to case. The
  /// recursive enumeration is fully materialised before anything is queued, so an unreadable
- /// subfolder throws before any file is queued.
+ /// subfolder stops the scan with a message before any file is queued.
  /// </summary>
- void SelectFolder(){using(FolderBrowserDialog d=new FolderBrowserDialog{Description="Select an audio folder to analyze"}){if(d.ShowDialog(this)!=DialogResult.OK)return;HashSet<string>exts=new HashSet<string>(new[]{".mp3",".wav",".wma",".aac",".m4a",".flac",".aiff",".aif",".ogg",".opus"},StringComparer.OrdinalIgnoreCase);string[]files=Directory.EnumerateFiles(d.SelectedPath,"*.*",SearchOption.AllDirectories).Where(x=>exts.Contains(Path.GetExtension(x))).ToArray();foreach(string f in files)service.Queue(f,"Manual folder scan");status.Text=files.Length+" file(s) queued.";}}
+ void SelectFolder(){using(FolderBrowserDialog d=new FolderBrowserDialog{Description="Select an audio folder to analyze"}){if(d.ShowDialog(this)!=DialogResult.OK)return;HashSet<string>exts=new HashSet<string>(new[]{".mp3",".wav",".wma",".aac",".m4a",".flac",".aiff",".aif",".ogg",".opus"},StringComparer.OrdinalIgnoreCase);string[]files;try{files=Directory.EnumerateFiles(d.SelectedPath,"*.*",SearchOption.AllDirectories).Where(x=>exts.Contains(Path.GetExtension(x))).ToArray();}catch(Exception x){MessageBox.Show(this,x.Message,"FILE DOCTOR",MessageBoxButtons.OK,MessageBoxIcon.Warning);return;}foreach(string f in files)service.Queue(f,"Manual folder scan");status.Text=files.Length+" file(s) queued.";}}
  /// <summary>
  /// Only a row bound to a FileDoctorResult can be repaired. busy is decremented in finally so a
  /// thrown repair still releases CLEAR.

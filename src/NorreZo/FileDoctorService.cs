@@ -89,7 +89,9 @@ namespace NorreZo
 
         public Task<FileDoctorResult> RepairAsync(string path, string reason)
         {
-            return Task.Run(delegate { FileDoctorResult r = Repair(path, reason); Publish(r); return r; });
+            // The same gate as the worker and RunNowAsync, so a queued item is never repaired twice
+            // at once.
+            return Task.Run(delegate { operationGate.Wait(cancellation.Token); try { FileDoctorResult r = Repair(path, reason); Publish(r); return r; } finally { operationGate.Release(); } });
         }
 
         public Task RestoreOriginalAsync(FileDoctorResult item)
@@ -108,9 +110,13 @@ namespace NorreZo
                 string repairedCopy = Path.Combine(Path.GetDirectoryName(item.ArchivePath), Path.GetFileNameWithoutExtension(item.FilePath) + "_" + DateTime.Now.ToString("yyyy-MM-dd_HHmmss") + "_BEFORE_RESTORE" + Path.GetExtension(item.FilePath));
                 // The file being overwritten, usually the repaired one, is kept beside the archive
                 // first. Overwrite is false, so a second restore in the same second throws before
-                // anything is replaced.
-                File.Copy(item.FilePath, repairedCopy, false);
-                File.Replace(staging, item.FilePath, null, true);
+                // anything is replaced, and the staging copy is deleted.
+                try
+                {
+                    File.Copy(item.FilePath, repairedCopy, false);
+                    File.Replace(staging, item.FilePath, null, true);
+                }
+                catch { File.Delete(staging); throw; }
                 SafeLog("FILE DOCTOR: Archived original restored - " + Path.GetFileName(item.FilePath));
             });
         }

@@ -226,7 +226,7 @@ namespace NorreZo
             // The hours box is enabled only while the hour limit is on and "use all files" is off,
             // which matches how Generate chooses its target.
             EventHandler update = (a, b) => { hours.Enabled = limitHours.Checked && !useAll.Checked; };
-            useAll.CheckedChanged += update; limitHours.CheckedChanged += update;
+            useAll.CheckedChanged += update; limitHours.CheckedChanged += update; update(this, EventArgs.Empty);
             browse.Click += (a, b) => Browse();
             scan.Click += async (a, b) => await Scan();
             generate.Click += (a, b) => Generate();
@@ -389,6 +389,9 @@ namespace NorreZo
             // The loop ends at whichever comes first: the target length is reached, the pool runs
             // dry, or enough consecutive placements fail. The failure limit is at least 100, or
             // three times the remaining candidates if that is larger.
+            // Messages are pumped during the run, so the buttons that would start another run or
+            // clear or replace the playlist stay off until it ends.
+            SetBusy(true); clear.Enabled = shuffleSaved.Enabled = false;
             while (elapsed < targetSeconds && candidates.Count > 0 && exhaustedAttempts < Math.Max(100, candidates.Count * 3))
             {
                 List<MusicBoxTrack> eligible = candidates.Where(t => Eligible(t, index, elapsed, lastFile, lastTitle, lastArtist)).ToList();
@@ -427,6 +430,7 @@ namespace NorreZo
                 // run on the UI thread. It also lets clicks run while generation is still going.
                 if (index % 10 == 0) Application.DoEvents();
             }
+            SetBusy(false); clear.Enabled = shuffleSaved.Enabled = true;
             generateProgress.Value = 100;
             // History holds only the files of this playlist. The next run with exclusion on skips
             // exactly these paths, compared case-insensitively.
@@ -512,8 +516,8 @@ namespace NorreZo
             }
             using (dlg)
             {
-                // The loop repeats only when a shuffled export would overwrite its source. Cancel
-                // leaves without writing anything.
+                // The loop repeats when a shuffled export would overwrite its source or the file
+                // cannot be written. Cancel leaves without writing anything.
                 while (dlg.ShowDialog() == DialogResult.OK)
                 {
                     // enforce NEW file names for shuffled playlists — the
@@ -537,7 +541,8 @@ namespace NorreZo
                     }
                     // The byte-order mark is written only for .m3u8. A plain .m3u is still encoded
                     // as UTF-8, just without a mark.
-                    File.WriteAllText(dlg.FileName, sb.ToString(), new UTF8Encoding(dlg.FileName.EndsWith(".m3u8", StringComparison.OrdinalIgnoreCase)));
+                    try { File.WriteAllText(dlg.FileName, sb.ToString(), new UTF8Encoding(dlg.FileName.EndsWith(".m3u8", StringComparison.OrdinalIgnoreCase))); }
+                    catch (Exception ex) { MessageBox.Show("The playlist could not be saved: " + ex.Message, Text, MessageBoxButtons.OK, MessageBoxIcon.Warning); continue; }
                     Log("Exported playlist: " + dlg.FileName);
                     break;
                 }
@@ -658,7 +663,7 @@ namespace NorreZo
         }
         private static decimal Clamp(decimal v, NumericUpDown n) { return Math.Max(n.Minimum, Math.Min(n.Maximum, v)); }
 
-        private void SavePreset() { using (SaveFileDialog dlg = new SaveFileDialog { Filter = "Music Box Pro preset (*.mbpreset)|*.mbpreset", FileName = "My Playlist Preset.mbpreset" }) if (dlg.ShowDialog() == DialogResult.OK) { Serialize(dlg.FileName, Current()); Log("Saved preset: " + dlg.FileName); } }
+        private void SavePreset() { using (SaveFileDialog dlg = new SaveFileDialog { Filter = "Music Box Pro preset (*.mbpreset)|*.mbpreset", FileName = "My Playlist Preset.mbpreset" }) if (dlg.ShowDialog() == DialogResult.OK) { try { Serialize(dlg.FileName, Current()); Log("Saved preset: " + dlg.FileName); } catch (Exception ex) { MessageBox.Show("Could not save preset: " + ex.Message, Text); } } }
         private void LoadPreset() { using (OpenFileDialog dlg = new OpenFileDialog { Filter = "Music Box Pro preset (*.mbpreset)|*.mbpreset" }) if (dlg.ShowDialog() == DialogResult.OK) { try { Apply(Deserialize(dlg.FileName)); Log("Loaded preset: " + dlg.FileName); } catch (Exception ex) { MessageBox.Show("Could not load preset: " + ex.Message, Text); } } }
         private static void Serialize(string path, MusicBoxPreset p) { using (FileStream f = File.Create(path)) new XmlSerializer(typeof(MusicBoxPreset)).Serialize(f, p); }
         /// <summary>

@@ -50,9 +50,9 @@ namespace NorreZo
         {
             var r = new StartupScheduleRecovery();
             if (tracks == null) return r;
-            // normalOrigin keeps the interrupted position from before any removals, so it can be
-            // used later as a fallback.
-            int interrupted = FindNear(tracks, lastIndex, lastPath, false), normalOrigin = interrupted;
+            // normalOrigin is the interrupted position counted among the tracks that stay once the
+            // scheduled items are removed, so it can be used later as a fallback.
+            int interrupted = FindNear(tracks, lastIndex, lastPath, false), normalOrigin = interrupted < 0 ? -1 : tracks.Take(interrupted).Count(x => x == null || !x.IsScheduled);
             bool wasScheduled = interrupted >= 0 && tracks[interrupted].IsScheduled;
             Track normalAnchor = (interrupted >= 0 && !wasScheduled) ? tracks[interrupted] : null;
             // An interrupted scheduled item is pulled out and reported apart from the rest, so it

@@ -251,8 +251,10 @@ namespace NorreZo
             var copy = new byte[n];
             Buffer.BlockCopy(b, o, copy, 0, n);
             // TryAdd without a timeout never blocks the audio thread; when the queue is full this
-            // chunk is dropped.
-            if (!queue.TryAdd(copy) && !overflowReported)
+            // chunk is dropped. A Dispose that completed the queue after the check above ends it here.
+            bool added;
+            try { added = queue.TryAdd(copy); } catch (InvalidOperationException) { return; }
+            if (!added && !overflowReported)
             {
                 overflowReported = true;
                 log("Encoder cannot keep up; increase buffering or reduce bitrate.");
@@ -264,8 +266,10 @@ namespace NorreZo
             // Set first so that Pump's exception from the torn-down socket is not reported as a
             // lost connection.
             closed = true;
-            // Stop pulling audio first; do not let module cleanup wait forever.
-            try { queue.CompleteAdding(); if (worker != null) worker.Join(2500); } catch { }
+            // Stop pulling audio first; do not let module cleanup wait forever. A pump still writing
+            // after 2.5 s has its socket closed, so its write fails, and it ends before the writer is
+            // disposed.
+            try { queue.CompleteAdding(); if (worker != null && !worker.Join(2500)) { CloseConnection(); worker.Join(); } } catch { }
             // Disposing the writer flushes buffered MP3 to the network before CloseConnection
             // shuts the socket.
             try { if (lame != null) lame.Dispose(); } catch { }

@@ -143,6 +143,28 @@ namespace NorreZo.Tests
             Assert.InRange(File.ReadAllLines(Path.Combine(appData, "last-playlist.txt")).Length, 5, 6);
         }
 
+        // N6: a Generate click that arrives while a run pumps messages starts no second run inside it.
+        [Fact]
+        public void GenerateIgnoresAClickWhileItRuns()
+        {
+            TestHome.Fresh();
+            using (var form = new Form { Width = 1200, Height = 760 })
+            {
+                var box = new MusicBoxControl();
+                form.Controls.Add(box);
+                form.Show();
+                for (int i = 0; i < 10; i++) Get<List<MusicBoxTrack>>(box, "library").Add(new MusicBoxTrack { Path = "/m/" + i + ".mp3", Title = "T" + i, Artist = "A" + i, Duration = TimeSpan.FromMinutes(3) });
+                foreach (string rule in new[] { "noRepeatHours", "noRepeatTracks", "noTitle", "noArtist", "noLastName", "excludeLast", "useAll" }) Get<CheckBox>(box, rule).Checked = false;
+                Get<CheckBox>(box, "limitHours").Checked = true;
+                Get<NumericUpDown>(box, "hours").Value = 1;
+                // Handled at the run's tenth placement, when it pumps messages.
+                box.BeginInvoke((Action)(() => Get<Button>(box, "generate").PerformClick()));
+                Call(box, "Generate");
+                Assert.Equal(20, Get<BindingList<MusicBoxTrack>>(box, "playlist").Count);
+                Assert.True(Get<Button>(box, "generate").Enabled);
+            }
+        }
+
         [Theory]
         [InlineData("Glen Campbell WITH Russ Taff", "glen campbell", "campbell")]
         [InlineData("Johnny Cash & June Carter", "johnny cash", "cash")]
