@@ -9,11 +9,11 @@ namespace RadioBossAssistant
     {
         public string Severity, Event, Message;
 
-        public AlertItem(string s, string e, string m)
+        public AlertItem(string severity, string eventName, string message)
         {
-            Severity = s;
-            Event = e;
-            Message = m;
+            Severity = severity;
+            Event = eventName;
+            Message = message;
         }
     }
 
@@ -203,17 +203,17 @@ namespace RadioBossAssistant
                     // Entries at the same instant give a gap of 0 and are skipped here, because
                     // the collision pass already handles them.
                     double gapMin = (slots[i + 1].Item1 - slots[i].Item1).TotalMinutes;
-                    SdlEvent b = slots[i + 1].Item2;
-                    bool bWaits = !b.Bool("Immediately") && !b.Bool("Above") && !IsCommand(b.Get("FileName", ""));
+                    SdlEvent later = slots[i + 1].Item2;
+                    bool laterWaits = !later.Bool("Immediately") && !later.Bool("Above") && !IsCommand(later.Get("FileName", ""));
 
                     // Only gaps above 0 and up to 2 minutes are flagged; e.g. 08:00 then 08:01:30
                     // gives 1.5, which is reported as "1.5". Only the later event's waiting mode
                     // is checked.
-                    if (gapMin > 0 && gapMin <= 2 && !bWaits)
+                    if (gapMin > 0 && gapMin <= 2 && !laterWaits)
                     {
                         alerts.Add(new AlertItem(
                             "WARNING",
-                            slots[i].Item2.Name + " → " + b.Name,
+                            slots[i].Item2.Name + " → " + later.Name,
                             days[d] + ": only " + gapMin.ToString("0.##") + " minute(s) apart, and the later event does not wait normally."));
                     }
                 }

@@ -28,5 +28,5 @@ track.Checked=true;
   if(random.Checked){using(FolderBrowserDialog d=new FolderBrowserDialog()){if(d.ShowDialog()==DialogResult.OK){ev.Set("FileName","getrandomplaylist "+d.SelectedPath);ev.Set("TaskName","RANDOM PLAYLIST");ev.Set("ClearPlaylist","1");DialogResult=DialogResult.OK;}}return;}
 // Batch files are stored as a quoted run command, so paths with spaces survive. The task name is
 // the file name, upper-cased, with "RUN " added for batch files.
-OpenFileDialog o=new OpenFileDialog();try{o.Filter=bat.Checked?"Batch files|*.bat;*.cmd":"Audio / playlist|*.mp3;*.wav;*.m3u;*.m3u8;*.ogg;*.flac|All files|*.*";if(o.ShowDialog()==DialogResult.OK){ev.Set("FileName",bat.Checked?"run \""+o.FileName+"\"":o.FileName);ev.Set("TaskName",(bat.Checked?"RUN ":"")+Path.GetFileNameWithoutExtension(o.FileName).ToUpperInvariant());DialogResult=DialogResult.OK;}}finally{if(o!=null)o.Dispose();}}}
+using(OpenFileDialog o=new OpenFileDialog()){o.Filter=bat.Checked?"Batch files|*.bat;*.cmd":"Audio / playlist|*.mp3;*.wav;*.m3u;*.m3u8;*.ogg;*.flac|All files|*.*";if(o.ShowDialog()==DialogResult.OK){ev.Set("FileName",bat.Checked?"run \""+o.FileName+"\"":o.FileName);ev.Set("TaskName",(bat.Checked?"RUN ":"")+Path.GetFileNameWithoutExtension(o.FileName).ToUpperInvariant());DialogResult=DialogResult.OK;}}}}
 }
