@@ -10,13 +10,13 @@ namespace RadioBossAssistant.Tests {
 // The rules and error paths the jobs rest on: SDL reading, times and days, the audit's path and timing rules,
 // the event dialog's load/save mapping and open-time finder, the suggestion scan, dropped files, settings.ini.
 public class RuleTests {
- public RuleTests() { _ = U.Root; }
+ public RuleTests() { _ = Util.Root; }
 
  [Fact] public void Load_skips_text_before_a_header_drops_lines_without_equals_and_keeps_first_place_last_value() {
-  var evs = SdlFile.Load(U.Write(U.Dir(), "r.sdl", "A=0\n[EVENT3]\nTaskName=X\nno equals here\nFileName=run \"a=b.bat\"  \nTaskName=Y\n[eventless\n"));
+  var evs = SdlFile.Load(Util.Write(Util.Dir(), "r.sdl", "A=0\n[EVENT3]\nTaskName=X\nno equals here\nFileName=run \"a=b.bat\"  \nTaskName=Y\n[eventless\n"));
   Assert.Equal("EVENT3", Assert.Single(evs).Section);
   Assert.Equal(new[] { "TaskName", "FileName" }, evs[0].Order);
-  Assert.Equal(new[] { "Y", "run \"a=b.bat\"" }, U.Vals(evs[0], "TaskName", "FileName"));
+  Assert.Equal(new[] { "Y", "run \"a=b.bat\"" }, Util.Vals(evs[0], "TaskName", "FileName"));
  }
 
  [Fact] public void Set_keeps_a_key_in_place_Clone_is_independent_and_ids_are_twenty_letters() {
@@ -66,7 +66,7 @@ public class RuleTests {
  [InlineData("C:\\none\\a.mp3*1", "Missing path: C:\\none\\a.mp3")]
  [InlineData("runner.exe", "Not a recognized command or file path: runner.exe")]
  public void Audit_reads_commands_quotes_and_suffixes_before_checking_the_path(string source, string message) {
-  var found = Auditor.Analyze(new List<SdlEvent> { U.Ev("A;" + source + ";08:00") });
+  var found = Auditor.Analyze(new List<SdlEvent> { Util.Ev("A;" + source + ";08:00") });
   Assert.StartsWith(message, Assert.Single(found).Severity == "OK" ? "OK" : found[0].Message);
  }
 
@@ -79,7 +79,7 @@ public class RuleTests {
  [InlineData(1, "Monday: only 2 minute(s) apart", "A;{ok};08:00", "B;{dir};08:02;Immediately=1")]
  [InlineData(1, "Monday: only 1 minute(s) apart", "A;{ok};08:00", "B;{dir};08:01;Immediately=1", "C;{ok};08:05")]
  public void Audit_timing_rules(int count, string message, params string[] specs) {
-  var found = Auditor.Analyze(specs.Select(U.Ev).ToList());
+  var found = Auditor.Analyze(specs.Select(Util.Ev).ToList());
   Assert.Equal(count, found.Count(a => a.Severity != "OK"));
   if (count > 0) Assert.Equal(message, found[0].Message.Substring(0, message.Length));
  }
@@ -89,13 +89,13 @@ public class RuleTests {
  [InlineData("MuteLev=x;RepeatPeriod=30;MaxTimeWaitSec=61;DelTaskUseDate=1;DelTask=0", 50, 30, 1, 1, "1", "0")]
  [InlineData("MuteLev=-5;RepeatPeriod=9999;MaxTimeWaitSec=59;DelTaskUseDate=1;DelTask=1", 0, 1440, 0, 2, "1", "1")]
  public void EventForm_clamps_stored_numbers_and_maps_expiration_flags(string extra, int level, int repeat, int waitMin, int expiry, string useDate, string delTask) {
-  var ev = U.Ev("A;Connect;08:00;" + extra);
+  var ev = Util.Ev("A;Connect;08:00;" + extra);
   using (var f = new EventForm(ev)) {
-   Assert.Equal(new decimal[] { level, repeat, waitMin }, new[] { "overlayLevel", "repeatMinutes", "waitMinutes" }.Select(n => U.F<NumericUpDown>(f, n).Value));
-   Assert.Equal(expiry, U.F<ComboBox>(f, "expirationMode").SelectedIndex);
-   U.Handler(f, "Save");
+   Assert.Equal(new decimal[] { level, repeat, waitMin }, new[] { "overlayLevel", "repeatMinutes", "waitMinutes" }.Select(n => Util.Field<NumericUpDown>(f, n).Value));
+   Assert.Equal(expiry, Util.Field<ComboBox>(f, "expirationMode").SelectedIndex);
+   Util.Handler(f, "Save");
   }
-  Assert.Equal(new[] { level.ToString(), repeat.ToString(), useDate, delTask }, U.Vals(ev, "MuteLev", "RepeatPeriod", "DelTaskUseDate", "DelTask"));
+  Assert.Equal(new[] { level.ToString(), repeat.ToString(), useDate, delTask }, Util.Vals(ev, "MuteLev", "RepeatPeriod", "DelTaskUseDate", "DelTask"));
  }
 
  [Theory]
@@ -104,28 +104,28 @@ public class RuleTests {
  [InlineData("0", false, "99", "x", "", "", "", "0")] // single time: hours and minute boxes are not checked
  [InlineData("1", false, "0", "0", "", "", "", "0")] // an hours event switched to single time
  public void EventForm_Save_writes_hours_or_single_time(string start, bool hoursMode, string min, string sec, string hours, string m, string s, string type) {
-  var ev = U.Ev("A;Connect;21:00;TimeType=" + start + ";DateTime=2020-02-02 07:45:10");
+  var ev = Util.Ev("A;Connect;21:00;TimeType=" + start + ";DateTime=2020-02-02 07:45:10");
   using (var f = new EventForm(ev)) {
-   Assert.Equal(start == "0", U.F<RadioButton>(f, "singleMode").Checked);
-   U.F<RadioButton>(f, hoursMode ? "hoursMode" : "singleMode").Checked = true;
-   if (!hoursMode && start == "0") U.F<CheckedListBox>(f, "hours").SetItemChecked(21, false);
-   U.F<TextBox>(f, "minute").Text = min; U.F<TextBox>(f, "second").Text = sec;
-   U.Handler(f, "Save");
+   Assert.Equal(start == "0", Util.Field<RadioButton>(f, "singleMode").Checked);
+   Util.Field<RadioButton>(f, hoursMode ? "hoursMode" : "singleMode").Checked = true;
+   if (!hoursMode && start == "0") Util.Field<CheckedListBox>(f, "hours").SetItemChecked(21, false);
+   Util.Field<TextBox>(f, "minute").Text = min; Util.Field<TextBox>(f, "second").Text = sec;
+   Util.Handler(f, "Save");
   }
-  Assert.Equal(new[] { hours, m, s, type }, U.Vals(ev, "Hours", "Minutes", "Seconds", "TimeType"));
+  Assert.Equal(new[] { hours, m, s, type }, Util.Vals(ev, "Hours", "Minutes", "Seconds", "TimeType"));
   if (!hoursMode) Assert.Equal(DateTime.Today.ToString("yyyy-MM-dd") + " 07:45:10", ev.Get("DateTime"));
  }
 
  // OK with an empty task name shows its message and leaves the dialog open with what was typed; a name then saves and closes it.
  [Fact] public void EventForm_OK_refused_keeps_the_dialog_open() {
-  var ev = U.Ev("NEWS;{ok};08:00"); bool openAfterRefusal = false;
+  var ev = Util.Ev("NEWS;{ok};08:00"); bool openAfterRefusal = false;
   using (var f = new EventForm(ev)) {
-   TextBox name = U.F<TextBox>(f, "name"), source = U.F<TextBox>(f, "source"); var ok = (Button)f.AcceptButton;
+   TextBox name = Util.Field<TextBox>(f, "name"), source = Util.Field<TextBox>(f, "source"); var ok = (Button)f.AcceptButton;
    var messages = ModalDialog.Show(f, () => { name.Text = ""; source.Text = "C:\\x.mp3"; ok.PerformClick(); },
     () => { openAfterRefusal = f.Visible && source.Text == "C:\\x.mp3"; name.Text = "LOCAL"; ok.PerformClick(); });
    Assert.Equal(new[] { "Enter a task name." }, messages); Assert.True(openAfterRefusal); Assert.Equal(DialogResult.OK, f.DialogResult);
   }
-  Assert.Equal(new[] { "LOCAL", "C:\\x.mp3" }, U.Vals(ev, "TaskName", "FileName"));
+  Assert.Equal(new[] { "LOCAL", "C:\\x.mp3" }, Util.Vals(ev, "TaskName", "FileName"));
  }
 
  [Theory]
@@ -133,16 +133,16 @@ public class RuleTests {
  [InlineData("0110000", "Busy;{ok};10:00;EnabledEvent=0", "10:00", "0110000")]
  [InlineData("0000000", null, "10:00", "1111111")] // no day checked: every day is tried
  public void EventForm_Find_open_times_applies_the_best_slot(string days, string busy, string time, string freeDays) {
-  var evs = new List<SdlEvent> { U.Ev("T;{ok};10:00;Days=" + days) };
-  if (busy != null) evs.Add(U.Ev(busy));
+  var evs = new List<SdlEvent> { Util.Ev("T;{ok};10:00;Days=" + days) };
+  if (busy != null) evs.Add(Util.Ev(busy));
   using (var f = new EventForm(evs[0], busy == null ? null : evs, 0)) {
-   U.Handler(f, "FindEmbeddedSuggestions");
-   Assert.Equal(30, U.F<ComboBox>(f, "suggestedTimes").Items.Count);
-   U.Handler(f, "Save");
+   Util.Handler(f, "FindEmbeddedSuggestions");
+   Assert.Equal(30, Util.Field<ComboBox>(f, "suggestedTimes").Items.Count);
+   Util.Handler(f, "Save");
   }
   var t = TimeSpan.Parse(time);
   Assert.Equal(new[] { new string('0', t.Hours) + "1" + new string('0', 23 - t.Hours), t.Minutes.ToString("00"), "0", freeDays },
-   U.Vals(evs[0], "Hours", "Minutes", "Seconds", "Days"));
+   Util.Vals(evs[0], "Hours", "Minutes", "Seconds", "Days"));
  }
 
  [Theory]
@@ -150,11 +150,11 @@ public class RuleTests {
  [InlineData(30, 10, "08:00 07:55 08:05", "T;{ok};08:00", "Other;{ok};08:00;Days=0010000")]
  [InlineData(720, 120, "No conflict-free slot found with these settings.", "T;{ok};10:00", "A;{ok};10:00", "B;{ok};23:00")]
  public void Suggestions_rank_by_distance_or_say_none_is_free(int duration, int buffer, string expected, params string[] specs) {
-  using (var f = new SuggestionForm(specs.Select(U.Ev).ToList(), 0)) {
-   U.F<NumericUpDown>(f, "duration").Value = duration; U.F<NumericUpDown>(f, "buffer").Value = buffer;
-   U.Call(f, "Rebuild");
-   var items = U.F<ListBox>(f, "list").Items.Cast<object>().Take(3);
-   Assert.Equal(expected, string.Join(" ", items.Select(i => i is string ? i : U.Pub<TimeSpan>(i, "Time").ToString(@"hh\:mm"))));
+  using (var f = new SuggestionForm(specs.Select(Util.Ev).ToList(), 0)) {
+   Util.Field<NumericUpDown>(f, "duration").Value = duration; Util.Field<NumericUpDown>(f, "buffer").Value = buffer;
+   Util.Call(f, "Rebuild");
+   var items = Util.Field<ListBox>(f, "list").Items.Cast<object>().Take(3);
+   Assert.Equal(expected, string.Join(" ", items.Select(i => i is string ? i : Util.Pub<TimeSpan>(i, "Time").ToString(@"hh\:mm"))));
   }
  }
 
@@ -173,12 +173,12 @@ public class RuleTests {
  }
 
  [Fact] public void A_settings_ini_that_cannot_be_written_does_not_stop_an_import() {
-  var blocker = U.Write(U.Dir(), "file-not-folder", "");
+  var blocker = Util.Write(Util.Dir(), "file-not-folder", "");
   Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", blocker);
   try {
-   using (var f = new MainForm(U.Write(U.Dir(), "x.sdl", "[event0]\nTaskName=A\n")))
-    Assert.Equal(1, U.F<DataGridView>(f, "grid").Rows.Count);
-  } finally { Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", Path.Combine(U.Root, ".config")); }
+   using (var f = new MainForm(Util.Write(Util.Dir(), "x.sdl", "[event0]\nTaskName=A\n")))
+    Assert.Equal(1, Util.Field<DataGridView>(f, "grid").Rows.Count);
+  } finally { Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", Path.Combine(Util.Root, ".config")); }
   Assert.Equal("", File.ReadAllText(blocker));
  }
 }

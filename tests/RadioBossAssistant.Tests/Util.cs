@@ -6,10 +6,10 @@ using System.Text;
 namespace RadioBossAssistant.Tests {
 // Shared setup: a private temp HOME / XDG_CONFIG_HOME (Mono's ApplicationData) before any form reads settings.ini,
 // small event and .sdl builders, and reflection on the forms' private fields and handlers.
-static class U {
+static class Util {
  public static readonly string Root = Path.Combine(Path.GetTempPath(), "rbtest-" + Guid.NewGuid().ToString("N"));
  public static string OkFile, OkDir; // exist and hold ':' so the Auditor treats them as paths, as on Windows
- static U() {
+ static Util() {
   Directory.CreateDirectory(Root);
   EventHandler clean = (s, e) => { try { Directory.Delete(Root, true); } catch { } };
   AppDomain.CurrentDomain.DomainUnload += clean; AppDomain.CurrentDomain.ProcessExit += clean;
@@ -30,7 +30,7 @@ static class U {
   for (int i = 3; i < p.Length; i++) { var kv = p[i].Split(new[] { '=' }, 2); e.Set(kv[0], kv[1]); }
   return e;
  }
- public static T F<T>(object o, string name) => (T)o.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(o);
+ public static T Field<T>(object o, string name) => (T)o.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(o);
  public static T Pub<T>(object o, string name) => (T)o.GetType().GetField(name).GetValue(o);
  public static string[] Vals(SdlEvent e, params string[] keys) { var r = new string[keys.Length]; for (int i = 0; i < r.Length; i++) r[i] = e.Get(keys[i]); return r; }
  public static object Call(object o, string name, params object[] args) =>
