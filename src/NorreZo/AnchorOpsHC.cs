@@ -228,8 +228,7 @@ namespace NorreZo
                 ISampleProvider stereo = new VoiceTrackStereoSampleProvider(reader);
                 if (stereo.WaveFormat.SampleRate != 44100)
                 {
-                    ISampleProvider resampled = new WdlResamplingSampleProvider(stereo, 44100);
-                    stereo = resampled;
+                    stereo = new WdlResamplingSampleProvider(stereo, 44100);
                 }
                 // The samples are converted to 16-bit PCM before being handed to the LAME writer.
                 IWaveProvider pcm = new SampleToWaveProvider16(stereo);

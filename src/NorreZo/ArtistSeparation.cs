@@ -67,12 +67,12 @@ namespace NorreZo
             for (int s = 0; s < fairShares.Length; s++)
             {
                 Dictionary<string, double> sepOf = ArtistSeparation.Spacing(items, separationSeconds, fairShares[s]);
-                int num = 0;
-                while (num < Math.Max(1, attempts))
+                int tries = 0;
+                while (tries < Math.Max(1, attempts))
                 {
                     ArtistSeparation.Result result = ArtistSeparation.Attempt(items, sepOf, lastStart, random);
                     if (best == null || result.Breaks < best.Breaks) best = result;
-                    if (best.Breaks != 0) { num++; continue; }
+                    if (best.Breaks != 0) { tries++; continue; }
                     break;
                 }
                 if (best.Breaks == 0) break;
@@ -164,17 +164,17 @@ namespace NorreZo
                         // likely to be drawn, so they are not bunched at the end.
                         int total = fitting.Sum<ArtistSeparation.Item>(x => (x.Key.Length == 0 ? 1 : left[x.Key]));
                         int r = random.Next(total);
-                        ArtistSeparation.Item said = fitting[fitting.Count - 1];
+                        ArtistSeparation.Item drawn = fitting[fitting.Count - 1];
                         foreach (ArtistSeparation.Item pick in fitting)
                         {
                             r -= (pick.Key.Length == 0 ? 1 : left[pick.Key]);
                             if (r < 0)
                             {
-                                said = pick;
+                                drawn = pick;
                                 break;
                             }
                         }
-                        chosenNow = said;
+                        chosenNow = drawn;
                     }
                     else
                     {

@@ -179,9 +179,9 @@ namespace NorreZo
         {
             // The current period is found only for its start date. The day before that start
             // always lies in the previous period, however long that period was.
-            DateTime dummyFrom, dummyTo;
-            PeriodContaining(c, today, out dummyFrom, out dummyTo);
-            PeriodContaining(c, dummyFrom.AddDays(-1), out from, out to);
+            DateTime currentFrom, currentTo;
+            PeriodContaining(c, today, out currentFrom, out currentTo);
+            PeriodContaining(c, currentFrom.AddDays(-1), out from, out to);
         }
 
         /// <summary>

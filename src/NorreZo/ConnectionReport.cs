@@ -59,7 +59,7 @@ namespace NorreZo
                 "Alt+L, a scheduled Disconnect or Connection Transfer, or BrabeRix closed while " +
                 "live) are planned: they are not drops, not failures and not downtime, and the time " +
                 "off air after them is not monitored. History covers the last " +
-                30 + " days.");
+                EncoderReliabilityMath.HistoryDays + " days.");
             text.AppendLine();
 
             foreach (var entry in encoders ?? new List<ConnectionReportEncoder>())
@@ -95,7 +95,7 @@ namespace NorreZo
                 text.AppendLine();
                 text.AppendLine("DAILY HISTORY (newest first)");
                 text.AppendLine("date       | weekday | monitored | downtime | drops | reconnect attempts | reconnected | uptime");
-                for (int daysBack = 0; daysBack < 30; daysBack++)
+                for (int daysBack = 0; daysBack < EncoderReliabilityMath.HistoryDays; daysBack++)
                 {
                     var day = now.Date.AddDays(-daysBack);
                     var dayHours = hours.Where(h => h.Hour.Date == day).ToList();
@@ -130,7 +130,7 @@ namespace NorreZo
                             " | " + h.Reconnections.ToString(c));
                     // Counts problem hours per clock hour across days, e.g. "02:00 x3" for three
                     // days with trouble in the 02:00 hour.
-                    text.AppendLine("Problem hours by hour of day (all " + 30 +
+                    text.AppendLine("Problem hours by hour of day (all " + EncoderReliabilityMath.HistoryDays +
                         " days): " + string.Join(", ", problemHours.GroupBy(h => h.Hour.Hour).
                             OrderBy(g => g.Key).Select(g => g.Key.ToString("00", c) + ":00 x" + g.Count())));
                 }

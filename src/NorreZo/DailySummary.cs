@@ -156,7 +156,7 @@ namespace NorreZo
                     // Uptime is shown as "—" when under 300 monitored seconds. Down time is capped
                     // at the monitored time, so the percentage stays within 0–100; e.g. 3600
                     // monitored and 36 down gives 99.
-                    string up = e.MonitoredSeconds < 300 ? "—" : EncoderReliabilityMath.PercentText(Math.Max(0, Math.Min(100, (e.MonitoredSeconds - Math.Min(e.DownSeconds, e.MonitoredSeconds)) * 100.0 / e.MonitoredSeconds)));
+                    string up = e.MonitoredSeconds < EncoderReliabilityMath.MinimumMonitoredSecondsForPercent ? "—" : EncoderReliabilityMath.PercentText(Math.Max(0, Math.Min(100, (e.MonitoredSeconds - Math.Min(e.DownSeconds, e.MonitoredSeconds)) * 100.0 / e.MonitoredSeconds)));
                     sb.AppendLine("- " + e.Name + ": on air " + EncoderReliabilityMath.Duration(e.MonitoredSeconds) + ", down " + EncoderReliabilityMath.Duration(e.DownSeconds) + ", drops " + e.Drops + ", reconnect attempts " + e.ReconnectAttempts + ", reconnected " + e.Reconnections + ", uptime " + up);
                 }
             }
@@ -252,7 +252,7 @@ namespace NorreZo
                 // entries before the next start.
                 if (!Starts(v, "APPLICATION START")) { anyEvidenceShown = true; continue; }
                 string history = "";
-                bool diedGracefully = false;
+                bool watchdogStarted = false;
                 // Only the next 60 lines after a start are searched for the history line and
                 // "Watchdog started", and the search stops at the next start or close so evidence
                 // is never taken from another run.
@@ -261,7 +261,7 @@ namespace NorreZo
                     string w = entries[j].Value ?? "";
                     if (Starts(w, "APPLICATION START") || Starts(w, "APPLICATION CLOSE")) break;
                     if (Starts(w, "Last watchdog history:")) history = w;
-                    if (Starts(w, "Watchdog started")) diedGracefully = true;
+                    if (Starts(w, "Watchdog started")) watchdogStarted = true;
                 }
                 bool watchdogAsked = false;
                 // The history line must hold a "yyyy-MM-dd HH:mm:ss | RESTART |" stamp followed
@@ -302,7 +302,7 @@ namespace NorreZo
                 lines.Add(entries[i].Key + "  " + kind);
                 // Any start with no "Watchdog started" line in its search window is reported as a
                 // watchdog gap, whatever kind of start it was.
-                if (!diedGracefully) watchdogGaps.Add(entries[i].Key + " start");
+                if (!watchdogStarted) watchdogGaps.Add(entries[i].Key + " start");
                 previousRunInProgress = true;
                 // A close is only reported for the start that directly follows it; a later start
                 // without a new close falls under the unexpected case.

@@ -61,7 +61,7 @@ namespace NorreZo
             record.Hours.Add(created);
             // Keeps Hours in ascending order so the last entry is always the latest hour. An
             // earlier hour added late still ends up in place.
-            record.Hours.Sort((a, b2) => a.Hour.CompareTo(b2.Hour));
+            record.Hours.Sort((a, b) => a.Hour.CompareTo(b.Hour));
             return created;
         }
 

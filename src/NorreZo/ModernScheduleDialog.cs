@@ -302,7 +302,7 @@ namespace NorreZo
 			// The file filter follows the action. The dialog starts in the current file's folder
 			// or the last browsed one, and preselects the current file if it exists. The picked
 			// folder is remembered for the rest of the session.
-			browse.Click += (a, b) => { bool playlist = action.Text == "Import Playlist", program = action.Text == "Run Program", batch = action.Text == "Run BAT File"; OpenFileDialog dialog = new OpenFileDialog { Filter = program ? "Programs|*.exe;*.com|All files|*.*" : batch ? "Batch files|*.bat;*.cmd|All files|*.*" : playlist ? "Playlist files|*.m3u;*.m3u8|All files|*.*" : "Audio files|*.mp3;*.wav;*.wma;*.aac;*.m4a;*.flac|All files|*.*", RestoreDirectory = true }; using (dialog) { string start = BrowseStartFolder(file.Text, LastBrowseFolder); if (start != null) dialog.InitialDirectory = start; try { if (start != null && System.IO.File.Exists(file.Text.Trim().Trim('"')))dialog.FileName = System.IO.Path.GetFileName(file.Text.Trim().Trim('"')); } catch { } if (dialog.ShowDialog(this) == DialogResult.OK) { file.Text = dialog.FileName; try { LastBrowseFolder = System.IO.Path.GetDirectoryName(dialog.FileName); } catch { } } } };
+			browse.Click += (a, b) => { bool playlist = action.Text == "Import Playlist", program = action.Text == "Run Program", batch = action.Text == "Run BAT File"; OpenFileDialog dialog = new OpenFileDialog { Filter = program ? "Programs|*.exe;*.com|All files|*.*" : batch ? "Batch files|*.bat;*.cmd|All files|*.*" : playlist ? "Playlist files|*.m3u;*.m3u8|All files|*.*" : "Audio files|*.mp3;*.wav;*.wma;*.aac;*.m4a;*.flac|All files|*.*", RestoreDirectory = true }; using (dialog) { string start = BrowseStartFolder(file.Text, LastBrowseFolder); if (start != null) dialog.InitialDirectory = start; try { if (start != null && File.Exists(file.Text.Trim().Trim('"')))dialog.FileName = Path.GetFileName(file.Text.Trim().Trim('"')); } catch { } if (dialog.ShowDialog(this) == DialogResult.OK) { file.Text = dialog.FileName; try { LastBrowseFolder = Path.GetDirectoryName(dialog.FileName); } catch { } } } };
 			// Starts in the typed folder when it exists, otherwise the last one browsed; a
 			// cancelled pick changes nothing.
 			folder.Click += (a,b)=>{string p=FolderPicker.Pick(this,"Select audio folder",Directory.Exists(file.Text)?file.Text:LastBrowseFolder);if(!string.IsNullOrEmpty(p)){file.Text=p;LastBrowseFolder=p;}};
@@ -388,7 +388,7 @@ namespace NorreZo
 						if (b.Enabled) return;
 						// Leaves a 1 px margin so the flat border is kept; Math.Max keeps the
 						// rectangle at least 1 px on tiny buttons.
-						using (System.Drawing.SolidBrush fill = new System.Drawing.SolidBrush(b.BackColor))
+						using (SolidBrush fill = new SolidBrush(b.BackColor))
 							pe.Graphics.FillRectangle(fill, 1, 1, Math.Max(1, b.Width - 2), Math.Max(1, b.Height - 2));
 						TextRenderer.DrawText(pe.Graphics, b.Text, b.Font, b.ClientRectangle, themeMuted,
 							TextFormatFlags.HorizontalCenter | TextFormatFlags.VerticalCenter | TextFormatFlags.EndEllipsis);
@@ -470,17 +470,17 @@ namespace NorreZo
 				// Four pixels of slack; zero or less means everything already fits.
 				int extra = adWantedH - adHost.ClientSize.Height + 4;
 				if (extra <= 0) return;
-				Rectangle suggestion = Screen.FromControl(this).WorkingArea;
+				Rectangle workingArea = Screen.FromControl(this).WorkingArea;
 				// Grow by the missing height, but never beyond the working
 				// area, and keep the window on screen.
-				int fit = Math.Min(suggestion.Height, Height + extra);
+				int fit = Math.Min(workingArea.Height, Height + extra);
 				// MinimumSize is raised too, so the user cannot shrink the dialog back into
 				// scrolling; it is capped at the working area as well.
-				MinimumSize = new Size(MinimumSize.Width, Math.Min(suggestion.Height, MinimumSize.Height + extra));
+				MinimumSize = new Size(MinimumSize.Width, Math.Min(workingArea.Height, MinimumSize.Height + extra));
 				Height = fit;
 				// If growing pushed the bottom off screen, move the window up, but never above the
 				// top of the working area.
-				if (Bottom > suggestion.Bottom) Top = Math.Max(suggestion.Top, suggestion.Bottom - Height);
+				if (Bottom > workingArea.Bottom) Top = Math.Max(workingArea.Top, workingArea.Bottom - Height);
 			}
 			catch { }
 		}

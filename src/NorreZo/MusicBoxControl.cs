@@ -16,7 +16,7 @@ namespace NorreZo
     public class MusicBoxControl : UserControl
     {
         private readonly Action<string> diagnosticSink;
-        private System.Collections.Generic.Dictionary<string, double> lastSurnameUsed;
+        private Dictionary<string, double> lastSurnameUsed;
         private string shuffledFrom;
         private TextBox folder = new TextBox();
         private TextBox log = new TextBox();
@@ -157,15 +157,15 @@ namespace NorreZo
 
             // seven buttons in two tidy rows that share the panel width evenly
             TableLayoutPanel btns = new TableLayoutPanel { Dock = DockStyle.Fill, AutoSize = true, ColumnCount = 4, Margin = new Padding(0, 6, 0, 2) };
-            for (int _i = 0; _i < 4; _i++) btns.ColumnStyles.Add(new ColumnStyle(SizeType.Percent, 25));
+            for (int i = 0; i < 4; i++) btns.ColumnStyles.Add(new ColumnStyle(SizeType.Percent, 25));
             Style(shuffleSaved, Color.FromArgb(120, 205, 245), Color.FromArgb(15, 45, 70));
-            Button[] bb = { generate, shuffleSaved, export, savePreset, remove, clear, loadPreset };
-            for (int _i = 0; _i < bb.Length; _i++)
+            Button[] buttons = { generate, shuffleSaved, export, savePreset, remove, clear, loadPreset };
+            for (int i = 0; i < buttons.Length; i++)
             {
-                bb[_i].AutoSize = false; bb[_i].Dock = DockStyle.Fill; bb[_i].Height = 34; bb[_i].Margin = new Padding(3);
+                buttons[i].AutoSize = false; buttons[i].Dock = DockStyle.Fill; buttons[i].Height = 34; buttons[i].Margin = new Padding(3);
                 // Seven buttons fill a 4-wide grid left to right. Four go in the first row and
                 // three in the second.
-                btns.Controls.Add(bb[_i], _i % 4, _i / 4);
+                btns.Controls.Add(buttons[i], i % 4, i / 4);
             }
             row(btns);
 
@@ -471,22 +471,22 @@ namespace NorreZo
                 Log("Note: Same last name is checked but no last names are entered, so it does nothing.");
         }
 
-        private bool Eligible(MusicBoxTrack t, int i, double sec, Dictionary<string, Tuple<int, double>> lf, Dictionary<string, double> lt, Dictionary<string, double> la)
+        private bool Eligible(MusicBoxTrack t, int i, double sec, Dictionary<string, Tuple<int, double>> lastFile, Dictionary<string, double> lastTitle, Dictionary<string, double> lastArtist)
         {
             Tuple<int, double> prev;
             // Eligibility is checked against the time the candidate would start at (sec), not when
             // it would end. A file placed at 0 s with a 4 h rule becomes eligible again once
             // elapsed reaches 14400 s.
-            if (noRepeatHours.Checked && lf.TryGetValue(t.Path, out prev) && sec - prev.Item2 < (double)repeatHours.Value * 3600) return false;
+            if (noRepeatHours.Checked && lastFile.TryGetValue(t.Path, out prev) && sec - prev.Item2 < (double)repeatHours.Value * 3600) return false;
             // The track rule counts placements, not time. With 25 tracks, a file placed at index
             // 10 may return at index 36 at the earliest, because 35 - 10 = 25 is still blocked by
             // "<=".
-            if (noRepeatTracks.Checked && lf.TryGetValue(t.Path, out prev) && i - prev.Item1 <= (int)repeatTracks.Value) return false;
+            if (noRepeatTracks.Checked && lastFile.TryGetValue(t.Path, out prev) && i - prev.Item1 <= (int)repeatTracks.Value) return false;
             double prevTime;
-            if (noTitle.Checked && lt.TryGetValue(t.Title, out prevTime) && sec - prevTime < (double)titleHours.Value * 3600) return false;
+            if (noTitle.Checked && lastTitle.TryGetValue(t.Title, out prevTime) && sec - prevTime < (double)titleHours.Value * 3600) return false;
             // Artists are compared by their lead-artist key, so "A with B" and plain "A" share one
             // timeline. This must use the same key that Generate writes into lastArtist.
-            if (noArtist.Checked && la.TryGetValue(MusicBoxRules.LeadArtistKey(t.Artist), out prevTime) && sec - prevTime < (double)artistHours.Value * 3600) return false;
+            if (noArtist.Checked && lastArtist.TryGetValue(MusicBoxRules.LeadArtistKey(t.Artist), out prevTime) && sec - prevTime < (double)artistHours.Value * 3600) return false;
             // Only surnames that were actually placed and appear in the chosen list are recorded.
             // Any other last name never matches, so it is never blocked. The null check covers
             // calls made before Generate has run.
@@ -573,7 +573,7 @@ namespace NorreZo
                 {
                     // A length read from the file is used only when the file exists. Any read
                     // failure leaves it at zero, and it is then counted below.
-                    try { if (System.IO.File.Exists(t.Path)) using (var tf = TagLib.File.Create(t.Path)) t.Duration = tf.Properties.Duration; } catch { }
+                    try { if (File.Exists(t.Path)) using (var tf = TagLib.File.Create(t.Path)) t.Duration = tf.Properties.Duration; } catch { }
                     if (t.Duration.TotalSeconds <= 0) zeroLength++;
                 }
                 int missing = tracks.Count(x => !File.Exists(x.Path));

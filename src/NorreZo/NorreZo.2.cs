@@ -50,7 +50,7 @@ namespace NorreZo
         // file actions) the same file/folder. Same hour+minute+action but a
         // different file is not a dupe.
         // Returns null when there is no exact duplicate.
-        public static ScheduleEvent FindDuplicate(System.Collections.Generic.IEnumerable<ScheduleEvent> events, ScheduleEvent e)
+        public static ScheduleEvent FindDuplicate(IEnumerable<ScheduleEvent> events, ScheduleEvent e)
         {
             if (e == null || events == null) return null;
             string act = ActionOf(e);
@@ -132,9 +132,9 @@ namespace NorreZo
         // the first-to-last date range, then a count row for each week with
         // plays (oldest week first), then one per day. Client order is
         // alphabetical.
-        public static System.Collections.Generic.List<AdTotalRow> Compute(System.Collections.Generic.IEnumerable<AdPlayRecord> records)
+        public static List<AdTotalRow> Compute(IEnumerable<AdPlayRecord> records)
         {
-            System.Collections.Generic.List<AdTotalRow> rows = new System.Collections.Generic.List<AdTotalRow>();
+            List<AdTotalRow> rows = new List<AdTotalRow>();
             var list = (records ?? Enumerable.Empty<AdPlayRecord>()).Where(r => r != null);
             // Grouping trims the name and ignores case, so "Acme" and " acme" are totalled
             // together.
@@ -336,7 +336,7 @@ namespace NorreZo
             {
                 // Fields are looked up by name as public instance fields. A property with that
                 // name is not found and is skipped.
-                System.Reflection.FieldInfo f = typeof(AppProfile).GetField(name);
+                FieldInfo f = typeof(AppProfile).GetField(name);
                 if (f == null) continue;
                 // Values come from a freshly constructed profile, so the defaults are whatever
                 // AppProfile's initializers set.
@@ -466,7 +466,7 @@ namespace NorreZo
             string title = "";
             // GetFileNameWithoutExtension can throw on illegal path characters. The title then
             // stays empty and Display is used.
-            try { title = System.IO.Path.GetFileNameWithoutExtension(t.FilePath ?? "") ?? ""; } catch { }
+            try { title = Path.GetFileNameWithoutExtension(t.FilePath ?? "") ?? ""; } catch { }
             title = title.Trim();
             return title.Length > 0 ? title : t.Display;
         }

@@ -103,21 +103,21 @@ namespace NorreZo
             }
             else
             {
-                string hs2;
+                string hs;
                 if (cfg.Type == "SHOUTcast v2")
                 {
                     // SHOUTcast 2 source user maps to the DNAS stream ID, not a mount point.
                     string sid = cfg.Mount.Trim('/'); if (string.IsNullOrEmpty(sid)) sid = "1";
-                    hs2 = "SOURCE " + cfg.Password + ":" + sid + " /stream/" + sid + " HTTP/1.0\r\nContent-Type: audio/mpeg\r\nicy-name:" + cfg.Name + "\r\nicy-genre:" + cfg.Genre + "\r\nicy-pub:" + (cfg.Public ? "1" : "0") + "\r\nicy-br:" + cfg.Bitrate + "\r\n\r\n";
+                    hs = "SOURCE " + cfg.Password + ":" + sid + " /stream/" + sid + " HTTP/1.0\r\nContent-Type: audio/mpeg\r\nicy-name:" + cfg.Name + "\r\nicy-genre:" + cfg.Genre + "\r\nicy-pub:" + (cfg.Public ? "1" : "0") + "\r\nicy-br:" + cfg.Bitrate + "\r\n\r\n";
                 }
                 else
                 {
                     // Mount goes into the request line unchanged, so it needs its leading slash,
                     // as in the default "/live".
-                    hs2 = "SOURCE " + cfg.Mount + " HTTP/1.0\r\nAuthorization: Basic " + auth + "\r\nContent-Type: audio/mpeg\r\nIce-Name: "
+                    hs = "SOURCE " + cfg.Mount + " HTTP/1.0\r\nAuthorization: Basic " + auth + "\r\nContent-Type: audio/mpeg\r\nIce-Name: "
                         + cfg.Name + "\r\nIce-Genre: " + cfg.Genre + "\r\nIce-Public: " + (cfg.Public ? "1" : "0") + "\r\nIce-Bitrate: " + cfg.Bitrate + "\r\n\r\n";
                 }
-                byte[] hb = Encoding.UTF8.GetBytes(hs2);
+                byte[] hb = Encoding.UTF8.GetBytes(hs);
                 net.Write(hb, 0, hb.Length); net.Flush();
                 string reply = ReadReply();
                 var up = reply.ToUpperInvariant();
@@ -480,7 +480,7 @@ namespace NorreZo
             {
                 // DTDs are refused, so entity declarations in an imported file are never expanded.
                 var settings = new XmlReaderSettings { DtdProcessing = DtdProcessing.Prohibit };
-                using (var sr = new StringReader(xml)) using (var reader = System.Xml.XmlReader.Create(sr, settings))
+                using (var sr = new StringReader(xml)) using (var reader = XmlReader.Create(sr, settings))
                 { reader.MoveToContent(); return reader.LocalName; }
             }
             catch (Exception) { throw new InvalidDataException("The file is damaged or is not a BrabeRix encoder file."); }
@@ -525,7 +525,7 @@ namespace NorreZo
             try
             {
                 var settings = new XmlReaderSettings { DtdProcessing = DtdProcessing.Prohibit };
-                using (var sr = new StringReader(xml)) using (var reader = System.Xml.XmlReader.Create(sr, settings))
+                using (var sr = new StringReader(xml)) using (var reader = XmlReader.Create(sr, settings))
                 { reader.MoveToContent(); root = reader.LocalName; }
             }
             catch (Exception) { throw new InvalidDataException("The file is damaged or is not a BrabeRix encoder file."); }

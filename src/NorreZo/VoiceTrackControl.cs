@@ -57,7 +57,7 @@ namespace NorreZo
         private readonly Label status = new Label { AutoSize = false, Height = 28, Dock = DockStyle.Top, Padding = new Padding(8, 6, 0, 0), Text = "Select an outgoing song in ON AIR CONSOLE, then refresh the playlist position." };
         private readonly Label timerLabel = new Label { AutoSize = false, Width = 100, Height = 29, TextAlign = ContentAlignment.MiddleCenter, Font = new Font("Consolas", 11, FontStyle.Bold), Text = "00:00" };
         private readonly ProgressBar inputLevel = new ProgressBar { Minimum = 0, Maximum = 100, Width = 220, Height = 22 };
-        private readonly System.Windows.Forms.Timer timer = new System.Windows.Forms.Timer { Interval = 200 };
+        private readonly Timer timer = new Timer { Interval = 200 };
         private readonly Stopwatch recordingTime = new Stopwatch();
 
         public VoiceTrackControl(Func<AppProfile> getProfile, Action persistProfile, Action<string> diagnosticLog, Func<VoiceTrackPlaylistContext> getContext, Action<string,string,string,int> insert, Action<bool> recordingChanged, Action showPlaylistViewer)
@@ -120,17 +120,17 @@ namespace NorreZo
             devices.Controls.Add(openFolder);
 
             Panel contextPanel = new Panel { Dock = DockStyle.Top, Height = 86, Padding = new Padding(8), Tag = "sectionTitle" };
-            Button state = Button("REFRESH PLAYLIST POSITION", "themeButton");
-            state.Dock = DockStyle.Right;
-            state.Width = 190;
-            state.Click += (a, b) => RefreshPlaylistContext();
+            Button refreshPosition = Button("REFRESH PLAYLIST POSITION", "themeButton");
+            refreshPosition.Dock = DockStyle.Right;
+            refreshPosition.Width = 190;
+            refreshPosition.Click += (a, b) => RefreshPlaylistContext();
             Button viewer = Button("PLAYLIST VIEWER", "themeButton");
             viewer.Dock = DockStyle.Right;
             viewer.Width = 145;
             viewer.Click += (a, b) => openPlaylistViewer?.Invoke();
             contextPanel.Controls.Add(incoming);
             contextPanel.Controls.Add(outgoing);
-            contextPanel.Controls.Add(state);
+            contextPanel.Controls.Add(refreshPosition);
             contextPanel.Controls.Add(viewer);
 
             FlowLayoutPanel content = new FlowLayoutPanel { Dock = DockStyle.Top, Height = 48, Padding = new Padding(8), WrapContents = false };
