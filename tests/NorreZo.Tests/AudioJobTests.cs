@@ -49,7 +49,7 @@ namespace NorreZo.Tests
             while (!done()) { Assert.True(DateTime.UtcNow < end, "timed out"); Thread.Sleep(20); }
         }
 
-        // N5: a take from the stand-in microphone becomes a 44.1 kHz stereo MP3; refusals and a failed encode.
+        // A take from the stand-in microphone becomes a 44.1 kHz stereo MP3; refusals and a failed encode.
         [Fact]
         public void VoiceTakeBecomesStereoMp3()
         {
@@ -95,7 +95,7 @@ namespace NorreZo.Tests
             finally { Environment.SetEnvironmentVariable("NORREZO_STUB_MIC", null); }
         }
 
-        // N5: mono 48 kHz becomes 44.1 kHz stereo on both sides; of three channels the first two are kept; bitrate floor 128.
+        // Mono 48 kHz becomes 44.1 kHz stereo on both sides; of three channels the first two are kept; bitrate floor 128.
         [Fact]
         public void EncodeStereoMp3MapsChannelsAndRate()
         {
@@ -112,7 +112,7 @@ namespace NorreZo.Tests
             Assert.InRange(p.Item1[1], 0.2, 0.3);
         }
 
-        // N5: preview of the head, the tail and the whole file; a new preview stops the running one.
+        // Preview of the head, the tail and the whole file; a new preview stops the running one.
         [Fact]
         public void PreviewPlaysHeadTailAndWhole()
         {
@@ -154,7 +154,7 @@ namespace NorreZo.Tests
             return d;
         }
 
-        // N7: a queued WAV with 4 s leading silence is EXCESS SILENCE; a clean tagged MP3 is HEALTHY.
+        // A queued WAV with 4 s leading silence is EXCESS SILENCE; a clean tagged MP3 is HEALTHY.
         [Fact]
         public void FileDoctorAnalysesQueuedAndDirectFiles()
         {
@@ -178,7 +178,7 @@ namespace NorreZo.Tests
             }
         }
 
-        // N7: trailing silence, internal silence, missing tags, total silence and an undecodable file.
+        // Trailing silence, internal silence, missing tags, total silence and an undecodable file.
         [Theory]
         [InlineData(0, 4, false, "EXCESS SILENCE", "Excessive trailing silence: 4.0")]
         [InlineData(3.5, 0, false, "SUSPICIOUS", "internal silence reported (never auto-trimmed): 3.5")]
@@ -200,7 +200,7 @@ namespace NorreZo.Tests
             }
         }
 
-        // N7: RUN NOW in AUTO REPAIR trims an MP3, archives and replaces it, writes history; the original is restored.
+        // RUN NOW in AUTO REPAIR trims an MP3, archives and replaces it, writes history; the original is restored.
         [Fact]
         public void FileDoctorRepairsAndRestores()
         {
@@ -225,7 +225,7 @@ namespace NorreZo.Tests
             }
         }
 
-        // N7: missing files and an OFF doctor are refused; HEALTHY, non-MP3 and all-silent files are left untouched.
+        // Missing files and an OFF doctor are refused; HEALTHY, non-MP3 and all-silent files are left untouched.
         [Fact]
         public void FileDoctorRefusals()
         {
@@ -265,7 +265,7 @@ namespace NorreZo.Tests
             public int Read(float[] b, int o, int n) { for (int i = 0; i < n; i++) b[o + i] = values[i % values.Length]; return n; }
         }
 
-        // N22: mono 44.1 kHz and stereo 48 kHz mixed into 20 ms 48 kHz stereo blocks, clipped at 1; monitor mute; detach; 6 channels refused.
+        // Mono 44.1 kHz and stereo 48 kHz mixed into 20 ms 48 kHz stereo blocks, clipped at 1; monitor mute; detach; 6 channels refused.
         [Fact]
         public void ProgramBusMixesClipsAndMutesMonitorOnly()
         {

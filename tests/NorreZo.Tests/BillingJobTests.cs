@@ -16,7 +16,7 @@ namespace NorreZo.Tests
         static string M(decimal a, decimal b, decimal c) => string.Join("|", new[] { a, b, c }.Select(x => x.ToString("0.00", CultureInfo.InvariantCulture)));
         static string Lines(IEnumerable<BillingLineItem> ls) => string.Join(";", ls.Select(l => l.Description + "|" + l.Quantity.ToString(CultureInfo.InvariantCulture) + "|" + l.UnitPrice.ToString(CultureInfo.InvariantCulture)));
 
-        // N23: last month's invoice from the book: load, number, period, plays, lines, totals, text, save with backup, load back.
+        // Last month's invoice from the book: load, number, period, plays, lines, totals, text, save with backup, load back.
         [Fact]
         public void BillingBookMakesSavesAndReloadsAnInvoice()
         {
@@ -56,7 +56,7 @@ namespace NorreZo.Tests
             Assert.Equal("$189.00 owed", BillingMath.BalanceText(back.Clients[0], back.Invoices, D("2024-03-10")));
         }
 
-        // N23 rules: a save without a backup folder leaves only the file; a second save replaces it;
+        // A save without a backup folder leaves only the file; a second save replaces it;
         // backups past keepBackups go, oldest first, and other files in the folder stay.
         [Fact]
         public void SaveReplacesTheFileAndPrunesOldestBackups()
@@ -78,7 +78,7 @@ namespace NorreZo.Tests
             Assert.Equal("notes.xml", left[2]);
         }
 
-        // N23 rules: an older file's catalog is kept, its "Remote event" turned per-event; a catalog
+        // An older file's catalog is kept, its "Remote event" turned per-event; a catalog
         // without one gets it ahead of "Other"; one with any per-event "remote" item is left alone.
         [Theory]
         [InlineData("<BillingCatalogItem><Name> remote EVENT </Name></BillingCatalogItem>", " remote EVENT |PerEvent|False")]
@@ -96,7 +96,7 @@ namespace NorreZo.Tests
             Assert.NotNull(d.Clients[0].PendingItems); Assert.NotNull(d.Clients[0].MediaItems); Assert.Empty(d.Invoices);
         }
 
-        // N23 rules: the lowest free number is given, matching taken numbers trimmed and in any case; past 9999 unpadded.
+        // The lowest free number is given, matching taken numbers trimmed and in any case; past 9999 unpadded.
         [Fact]
         public void NextNumberReusesGapsAndGrowsPastFourDigits()
         {
@@ -106,7 +106,7 @@ namespace NorreZo.Tests
             Assert.Equal("ABC2024-10000", BillingMath.NextNumber(s, 2024, Enumerable.Range(1, 9999).Select(n => "ABC2024-" + n.ToString("0000"))));
         }
 
-        // N23 rules: the period holding a day, for each kind, before and after the anchor, with short months clamped.
+        // The period holding a day, for each kind, before and after the anchor, with short months clamped.
         [Theory]
         [InlineData(BillingPeriodKind.Weekly, "2024-01-01", "2024-01-10 23:00", "2024-01-08", "2024-01-14")]
         [InlineData(BillingPeriodKind.Weekly, "2024-01-01", "2023-12-30", "2023-12-25", "2023-12-31")]
@@ -127,7 +127,7 @@ namespace NorreZo.Tests
             Assert.Equal(1, f.Day); Assert.Equal(f.AddMonths(1).AddDays(-1), t);
         }
 
-        // N23 rules: a blank client matches no blank-named play, and no records give no plays.
+        // A blank client matches no blank-named play, and no records give no plays.
         [Fact]
         public void PlaysForBlankClientMatchesNothing()
         {
@@ -136,7 +136,7 @@ namespace NorreZo.Tests
             Assert.Empty(BillingMath.PlaysFor(new BillingClient { Name = "A" }, null, D("2024-01-01"), D("2024-01-31")));
         }
 
-        // N23 rules: airplay lines for each plan, with and without a podcast rate. Plays in time
+        // Airplay lines for each plan, with and without a podcast rate. Plays in time
         // order: r = ordinary, p = podcast hand entry, q = podcast source but not a hand entry.
         [Theory]
         [InlineData(BillingPlan.FlatRate, false, 0, "r", "Airtime, flat rate (monthly; 1 play aired)|1|100")]
@@ -155,7 +155,7 @@ namespace NorreZo.Tests
             Assert.Equal(expected, Lines(BillingMath.AirplayLines(c, plays)));
         }
 
-        // N23 rules: totals with each discount kind; negative amounts and percents give nothing, big ones stop at the subtotal.
+        // Totals with each discount kind; negative amounts and percents give nothing, big ones stop at the subtotal.
         [Theory]
         [InlineData(BillingDiscountKind.None, 50, "87.50|0.00|87.50")]
         [InlineData(BillingDiscountKind.Amount, 10, "87.50|10.00|77.50")]
@@ -175,7 +175,7 @@ namespace NorreZo.Tests
 
         static BillingSettings Station() => new BillingSettings { StationName = "Radio & Co", PayableTo = "Radio LLC", Address = "1 Main St\r\n\r\n Town ", Phone = "555", Email = " a@b.c " };
 
-        // N23: an invoice as HTML: everything encoded, due on receipt, add-on detail, proposal discount, the play list.
+        // An invoice as HTML: everything encoded, due on receipt, add-on detail, proposal discount, the play list.
         [Fact]
         public void InvoiceHtmlForAnInvoice()
         {
@@ -194,7 +194,7 @@ namespace NorreZo.Tests
             Assert.DoesNotContain("<top>", h);
         }
 
-        // N23: a partner statement as text and HTML: no charge, value shown (or not), no payable-to line.
+        // A partner statement as text and HTML: no charge, value shown (or not), no payable-to line.
         [Fact]
         public void PartnerStatementTextAndHtml()
         {
@@ -215,7 +215,7 @@ namespace NorreZo.Tests
             Assert.DoesNotContain("$250", h); Assert.DoesNotContain("TOTAL", h);
         }
 
-        // N23: the plan sentence for each plan and period, with terms, target, add-ons, discount and pending items.
+        // The plan sentence for each plan and period, with terms, target, add-ons, discount and pending items.
         [Fact]
         public void PlanSentenceForEachPlan()
         {
@@ -235,7 +235,7 @@ namespace NorreZo.Tests
                     ContractDiscountKind = ProposalDiscountKind.Amount }, s));
         }
 
-        // N23: delivery against a target: behind, on pace, target reached, no target.
+        // Delivery against a target: behind, on pace, target reached, no target.
         [Theory]
         [InlineData(10, 18, 60, " · 2 behind pace · 42 still to air in 20 days", true)]
         [InlineData(10, 16, 50, " · on pace · 20 days left", false)]
@@ -254,7 +254,7 @@ namespace NorreZo.Tests
             Assert.Equal(behind, b);
         }
 
-        // N23: status text, balance and overdue across paid, void, replaced, zero and other clients' invoices.
+        // Status text, balance and overdue across paid, void, replaced, zero and other clients' invoices.
         [Fact]
         public void StatusBalanceAndOverdue()
         {
@@ -276,7 +276,7 @@ namespace NorreZo.Tests
             Assert.Equal("Paid to date / $0 balance", BillingMath.BalanceText(new BillingClient(), invs, D("2024-03-02")));
         }
 
-        // N24: clients and add-ons saved on one computer, loaded and applied on another.
+        // Clients and add-ons saved on one computer, loaded and applied on another.
         [Fact]
         public void ClientTransferSaveLoadApply()
         {
@@ -313,7 +313,7 @@ namespace NorreZo.Tests
             Assert.Equal("Website homepage ad|0;Social media post|0;Remote event|150;Other|0;Banner|20", string.Join(";", data.Settings.Catalog.Select(x => x.Name + "|" + x.DefaultPrice)));
         }
 
-        // N24 rules: only picked clients; without updating, matches are kept and add-ons not changed;
+        // Only picked clients; without updating, matches are kept and add-ons not changed;
         // the first overlapping client is updated but keeps its name when another client answers to the new one.
         [Fact]
         public void ClientTransferApplyPickedKeptAndNameClash()
@@ -334,7 +334,7 @@ namespace NorreZo.Tests
             Assert.Equal("Banner", data.Settings.Catalog.Single().Name); Assert.Equal(50m, data.Settings.Catalog[0].DefaultPrice);
         }
 
-        // N24: ad plays saved on one computer, loaded (unusable records dropped), planned against what is here, summarised.
+        // Ad plays saved on one computer, loaded (unusable records dropped), planned against what is here, summarised.
         [Fact]
         public void AdPlayTransferSaveLoadPlanSummary()
         {
@@ -353,7 +353,7 @@ namespace NorreZo.Tests
             Assert.Equal("Acme 1, Joe's Diner 1", AdPlayTransfer.Summary(plan));
         }
 
-        // N24 rules: a duplicate is the same client key and event within a second, across second buckets and within the file itself.
+        // A duplicate is the same client key and event within a second, across second buckets and within the file itself.
         [Fact]
         public void AdPlayPlanSkipsDuplicatesWithinASecond()
         {
@@ -372,7 +372,7 @@ namespace NorreZo.Tests
             Assert.Equal(DateTime.MaxValue, none.First); Assert.Equal("", AdPlayTransfer.Summary(none));
         }
 
-        // N25: the ad report: billing clients counted in their last finished period, others in the
+        // The ad report: billing clients counted in their last finished period, others in the
         // shown range, then totals by client, week and day.
         [Fact]
         public void AdReportFiltersByPeriodAndTotals()
@@ -401,7 +401,7 @@ namespace NorreZo.Tests
             finally { CultureInfo.CurrentCulture = old; }
         }
 
-        // N25: client choices (active or in use, then other names), matching that prefers active clients, play matching, billing names.
+        // Client choices (active or in use, then other names), matching that prefers active clients, play matching, billing names.
         [Fact]
         public void AdClientChoicesBuildMatchAndNames()
         {

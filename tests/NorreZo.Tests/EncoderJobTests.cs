@@ -20,7 +20,7 @@ namespace NorreZo.Tests
             return new EncoderSettings { Host = host, Port = port, Bitrate = bitrate, Type = type, Password = password, Mount = "/live", Name = "Станция", Id = "4", Public = true };
         }
 
-        // N20: one encoder and a set go out and come back, with and without the password; nothing starts, no number kept.
+        // One encoder and a set go out and come back, with and without the password; nothing starts, no number kept.
         [Fact]
         public void ExportImportOneAndSet()
         {
@@ -45,7 +45,7 @@ namespace NorreZo.Tests
             Assert.True(one.Legacy && one.PasswordIncluded && !one.Encoder.Enabled);
         }
 
-        // N20: tampered, newer, broken and invalid files are refused with the reason.
+        // Tampered, newer, broken and invalid files are refused with the reason.
         [Theory]
         [InlineData("", "", false, "The file is empty.")]
         [InlineData("<Port>8000</Port>", "<Port>8001</Port>", false, "changed after it was exported")]
@@ -61,7 +61,7 @@ namespace NorreZo.Tests
             Assert.Contains(message, Assert.Throws<InvalidDataException>(() => EncoderTransfer.ParseAny(text)).Message);
         }
 
-        // N20: an exported encoder with an unusable server, port, bitrate or type is refused on import.
+        // An exported encoder with an unusable server, port, bitrate or type is refused on import.
         [Theory]
         [InlineData("", 8000, 128, "Icecast", "no server address")]
         [InlineData("a host", 8000, 128, "Icecast", "server address in the file is not valid")]
@@ -74,7 +74,7 @@ namespace NorreZo.Tests
             Assert.Contains(message, Assert.Throws<InvalidDataException>(() => EncoderTransfer.Parse(text)).Message);
         }
 
-        // N20: the protected password is salted afresh each time and any changed byte is caught.
+        // The protected password is salted afresh each time and any changed byte is caught.
         [Fact]
         public void ProtectedPasswordIsSaltedAndAuthenticated()
         {
@@ -112,7 +112,7 @@ namespace NorreZo.Tests
             while (!done()) { Assert.True(DateTime.UtcNow < end, "timed out"); Thread.Sleep(50); }
         }
 
-        // N21: Icecast login, MP3 reaches a listener, metadata, wrong password, killed source faults; SHOUTcast v1 on port+1.
+        // Icecast login, MP3 reaches a listener, metadata, wrong password, killed source faults; SHOUTcast v1 on port+1.
         [Fact]
         public void StreamsToIcecast()
         {

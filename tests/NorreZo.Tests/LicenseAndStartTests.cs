@@ -19,7 +19,7 @@ namespace NorreZo.Tests
             return blob;
         }
 
-        // N1: the gate refuses every key it cannot verify, each with the message the dialog shows.
+        // The gate refuses every key it cannot verify, each with the message the dialog shows.
         [Fact]
         public void CheckRefusesMissingShortDamagedAndUnsignedKeys()
         {
@@ -91,7 +91,7 @@ namespace NorreZo.Tests
             Assert.Equal(1, LicenseInfo.DefaultComputers(LicenseEdition.Pro));
         }
 
-        // N20 (legacy list): only configured slots survive, each disabled and renumbered.
+        // Legacy list: only configured slots survive, each disabled and renumbered.
         [Fact]
         public void LegacyEncoderListKeepsOnlyUsedSlots()
         {
@@ -111,7 +111,7 @@ namespace NorreZo.Tests
             Assert.Throws<InvalidDataException>(() => EncoderTransfer.ParseLegacyList("<not xml"));
         }
 
-        // N29: the old NORREZO folder is copied once into BrabeRix, with the profile's empty paths filled.
+        // The old NORREZO folder is copied once into BrabeRix, with the profile's empty paths filled.
         [Fact]
         public void LegacyMigrationCopiesOnce()
         {

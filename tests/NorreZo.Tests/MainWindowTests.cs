@@ -58,7 +58,7 @@ namespace NorreZo.Tests
 
         static Track T(string name) => new Track { FilePath = "/music/" + name + ".mp3", Title = name, Artist = "A" };
 
-        // N2: the profile is read from profile.xml, every screen has its tab, the guide is shown; a moved row (N4 viewer) is written back.
+        // The profile is read from profile.xml, every screen has its tab, the guide is shown; a moved row (the playlist viewer) is written back.
         [Fact]
         public void MainWindowReadsProfileShowsEveryTabAndSaves()
         {
@@ -82,7 +82,7 @@ namespace NorreZo.Tests
             }
         }
 
-        // N1 edition: in Light the Pro tabs hold the upgrade note, PRELISTEN plays nothing, a sixth new event is refused
+        // In Light the Pro tabs hold the upgrade note, PRELISTEN plays nothing, a sixth new event is refused
         // while an edit is saved; a Pro licence shows the screens at the next tab change.
         [Fact]
         public void LightLicenceKeepsProScreensBehindNote()
@@ -121,7 +121,7 @@ namespace NorreZo.Tests
             }
         }
 
-        // N3: an .m3u becomes the playlist (names and lengths from #EXTINF, paths beside the list) and is saved; a row prelistens.
+        // An .m3u becomes the playlist (names and lengths from #EXTINF, paths beside the list) and is saved; a row prelistens.
         [Fact]
         public void LoadPlaylistFillsGridAndPrelistens()
         {
@@ -152,7 +152,7 @@ namespace NorreZo.Tests
         static Button Bar(MainForm form, int tab, string text) =>
             form.Tabs.TabPages[tab].Controls.OfType<FlowLayoutPanel>().SelectMany(b => b.Controls.OfType<Button>()).Single(b => b.Text == text);
 
-        // N4: a take recorded through the microphone engine becomes a 44.1 kHz stereo MP3 draft; SAVE & INSERT puts it after the selected row.
+        // A take recorded through the microphone engine becomes a 44.1 kHz stereo MP3 draft; SAVE & INSERT puts it after the selected row.
         [Fact]
         public void VoiceTakeIsSavedAndInsertedAfterOutgoingSong()
         {
@@ -195,7 +195,7 @@ namespace NorreZo.Tests
             finally { Environment.SetEnvironmentVariable("NORREZO_STUB_MIC", null); }
         }
 
-        // N8: AUDIO INSPECTOR analyses a file through the shared File Doctor and shows the analysis.
+        // AUDIO INSPECTOR analyses a file through the shared File Doctor and shows the analysis.
         [Fact]
         public void AudioInspectorShowsAnalysis()
         {
@@ -218,7 +218,7 @@ namespace NorreZo.Tests
             }
         }
 
-        // N9: the scheduler dialog writes what was entered into the event, which then joins the schedule and profile.xml.
+        // The scheduler dialog writes what was entered into the event, which then joins the schedule and profile.xml.
         [Fact]
         public void ScheduleDialogSavesEventIntoSchedule()
         {

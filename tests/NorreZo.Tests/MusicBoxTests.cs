@@ -44,7 +44,7 @@ namespace NorreZo.Tests
 
         static string Row(MusicBoxTrack t) => (t.Path + "|" + t.Artist + "|" + t.Title + "|" + Math.Round(t.Duration.TotalSeconds) + "|" + t.MetaLine);
 
-        // N6: scan a folder, generate under the rules, export and read back, shuffle a saved
+        // Scan a folder, generate under the rules, export and read back, shuffle a saved
         // playlist, presets (file round trip, older file, settings kept on close).
         [Fact]
         public void ScanGenerateExportShuffleAndPresets()
@@ -143,7 +143,7 @@ namespace NorreZo.Tests
             Assert.InRange(File.ReadAllLines(Path.Combine(appData, "last-playlist.txt")).Length, 5, 6);
         }
 
-        // N6: a Generate click that arrives while a run pumps messages starts no second run inside it.
+        // A Generate click that arrives while a run pumps messages starts no second run inside it.
         [Fact]
         public void GenerateIgnoresAClickWhileItRuns()
         {

@@ -19,7 +19,7 @@ namespace NorreZo.Tests
         static string Log(params string[] rows) { return "Date,Time" + new string(',', 23) + ",Details\r\n" + string.Join("\r\n", rows) + "\r\n"; }
         static string Flat(string s) { return Regex.Replace(s, " +", " "); }
 
-        // N15: the copied playlist: header, cleaned cells, lengths and the total line.
+        // The copied playlist: header, cleaned cells, lengths and the total line.
         [Fact]
         public void PlaylistCopyTextListsSongsAndTotal()
         {
@@ -41,7 +41,7 @@ namespace NorreZo.Tests
         [InlineData(0, "—"), InlineData(0.6, "0:01"), InlineData(59.5, "1:00"), InlineData(3599.6, "1:00:00"), InlineData(36000, "10:00:00")]
         public void PlaylistLengthText(double seconds, string expected) { Assert.Equal(expected, PlaylistPrintText.LengthText(seconds)); }
 
-        // N15: the print columns share the width: all needs met, shared by need (kept above minimums), or minimums only.
+        // The print columns share the width: all needs met, shared by need (kept above minimums), or minimums only.
         [Theory]
         [InlineData(300, 100, 80, 20, 20, 220, 80)]
         [InlineData(100, 120, 80, 20, 20, 60, 40)]
@@ -55,7 +55,7 @@ namespace NorreZo.Tests
             Assert.Equal(new[] { title, artist }, new[] { t, a });
         }
 
-        // N16: the daily log CSV gives time/details entries, and its playback starts feed the last-played map file.
+        // The daily log CSV gives time/details entries, and its playback starts feed the last-played map file.
         [Fact]
         public void DiagnosticLogFeedsEntriesAndLastPlayedMap()
         {
@@ -78,7 +78,7 @@ namespace NorreZo.Tests
             Assert.Equal("", LastPlayedLog.DisplayText(DateTime.MinValue));
         }
 
-        // N16: CSV quoting and line ends; rows and map lines the last-played log must skip; youngest start wins.
+        // CSV quoting and line ends; rows and map lines the last-played log must skip; youngest start wins.
         [Fact]
         public void LogCsvAndLastPlayedRules()
         {
@@ -108,7 +108,7 @@ namespace NorreZo.Tests
             Assert.Equal(new DateTime(2026, 3, 7), map.Single().Value);
         }
 
-        // N17: one day's log CSV, ad plays and encoder totals give the daily summary report.
+        // One day's log CSV, ad plays and encoder totals give the daily summary report.
         [Fact]
         public void DailySummaryReportsTheDay()
         {
@@ -165,7 +165,7 @@ namespace NorreZo.Tests
                 Assert.Contains(line, text);
         }
 
-        // N17: each start is judged: first, plain, after a close, after a crash, watchdog restart (within 300 s of its stamp).
+        // Each start is judged: first, plain, after a close, after a crash, watchdog restart (within 300 s of its stamp).
         [Fact]
         public void DailySummaryStartupsJudgeEachStart()
         {
@@ -185,7 +185,7 @@ namespace NorreZo.Tests
             Assert.Contains("NOT running after 06:00:00 start", DailySummary.Build(DateTime.Today, "", "1", entries, null, null, true));
         }
 
-        // N17: off-air periods: reason from the line, a Disconnect event up to 5 s before, or the operator; short gaps dropped; open end not totalled.
+        // Off-air periods: reason from the line, a Disconnect event up to 5 s before, or the operator; short gaps dropped; open end not totalled.
         [Fact]
         public void DailySummaryOffAirPeriods()
         {
@@ -207,7 +207,7 @@ namespace NorreZo.Tests
         static ReliabilityHour H(int month, int day, int hour, int mon, int down = 0, int drops = 0, int tries = 0, int back = 0)
         { return new ReliabilityHour { Hour = new DateTime(2026, month, day, hour, 0, 0), MonitoredSeconds = mon, DownSeconds = down, Interruptions = drops, ReconnectAttempts = tries, Reconnections = back }; }
 
-        // N18: the connection report: encoder block, figures, daily and problem-hour history, and the newest encoder log lines.
+        // The connection report: encoder block, figures, daily and problem-hour history, and the newest encoder log lines.
         [Fact]
         public void ConnectionReportDescribesEncoders()
         {
@@ -242,7 +242,7 @@ namespace NorreZo.Tests
         [InlineData("Microphone encoder", false), InlineData("Encoder MUTE", false), InlineData("Playback start", false), InlineData(" ", false)]
         public void ConnectionReportKeepsEncoderLines(string line, bool kept) { Assert.Equal(kept, ConnectionReport.IsEncoderLogLine(line)); }
 
-        // N19: hour buckets (truncated, reused, kept in order), pruning, uptime and the reliability file round trip.
+        // Hour buckets (truncated, reused, kept in order), pruning, uptime and the reliability file round trip.
         [Fact]
         public void EncoderReliabilityBucketsPruneAndFile()
         {
@@ -284,7 +284,7 @@ namespace NorreZo.Tests
 
         static ArtistSeparation.Item Song(string artist, double seconds = 200) { return new ArtistSeparation.Item { Key = artist.ToLowerInvariant(), Artist = artist, Seconds = seconds }; }
 
-        // N26: a feasible list comes back with every artist a full separation apart, fixed items in place.
+        // A feasible list comes back with every artist a full separation apart, fixed items in place.
         [Fact]
         public void ArtistSeparationPlansFullSpacing()
         {
@@ -307,7 +307,7 @@ namespace NorreZo.Tests
             Assert.Equal(600, ArtistSeparation.ShortestGap(r.Order, last));
         }
 
-        // N26: too many records of one artist are spread as far as they go (Spread); a recent play forces a counted break.
+        // Too many records of one artist are spread as far as they go (Spread); a recent play forces a counted break.
         [Fact]
         public void ArtistSeparationSpreadsAndBreaks()
         {
@@ -330,7 +330,7 @@ namespace NorreZo.Tests
             Assert.Equal(50, ArtistSeparation.ShortestGap(new[] { Song("B"), Song("A") }, new Dictionary<string, double> { { "a", 150 } }));
         }
 
-        // N27: the header logo fits its box (never above 3x), loses only the white reachable from its edge, and the header order parses and moves.
+        // The header logo fits its box (never above 3x), loses only the white reachable from its edge, and the header order parses and moves.
         [Theory]
         [InlineData(600, 100, 150, 25), InlineData(100, 200, 25, 50), InlineData(10, 10, 30, 30), InlineData(1000, 1, 150, 1), InlineData(0, 10, 0, 0)]
         public void HeaderLogoFitSize(int w, int h, int fw, int fh) { Assert.Equal(new Size(fw, fh), HeaderLogoMath.FitSize(w, h, HeaderLogoMath.MaxWidth, HeaderLogoMath.MaxHeight)); }
@@ -375,7 +375,7 @@ namespace NorreZo.Tests
             Assert.Equal("odd", HeaderPanelOrder.Name("odd"));
         }
 
-        // N27: the weather popup opens below its source, flips above at the screen bottom, and hides for blank text.
+        // The weather popup opens below its source, flips above at the screen bottom, and hides for blank text.
         [Fact]
         public void WeatherHoverWindowPlacesAndHides()
         {
@@ -400,7 +400,7 @@ namespace NorreZo.Tests
             }
         }
 
-        // N28: settings reset puts back every preference and nothing else; group colors lift or ground with the panel.
+        // Settings reset puts back every preference and nothing else; group colors lift or ground with the panel.
         [Fact]
         public void SettingsResetAndLook()
         {
@@ -440,7 +440,7 @@ namespace NorreZo.Tests
             Assert.Equal("Deep Navy/", theme + "/" + accent);
         }
 
-        // N28: the show-notes printer prefill: remembered, then a real default, then the first real printer.
+        // The show-notes printer prefill: remembered, then a real default, then the first real printer.
         [Fact]
         public void ShowNotesPrinterAndOrder()
         {
@@ -462,7 +462,7 @@ namespace NorreZo.Tests
             Assert.Equal(new[] { "b", "c", "a" }, notes);
         }
 
-        // N28: small rules: timer freeze/thaw, mic bed level, hotkey labels, column widths.
+        // Small rules: timer freeze/thaw, mic bed level, hotkey labels, column widths.
         [Fact]
         public void TimerFreezeHotkeyAndColumnWidths()
         {

@@ -20,7 +20,7 @@ namespace NorreZo.Tests
                 P("Special", W(Sun.AddHours(7), 5), W(Sun.AddHours(12), -1)) };
         }
 
-        // N10: active page at a time, boundaries, next change and segments.
+        // Active page at a time, boundaries, next change and segments.
         [Fact]
         public void EventPagesActivePageAndChanges()
         {
@@ -46,7 +46,7 @@ namespace NorreZo.Tests
             Assert.Equal("", EventPagePlanner.ActivePageAt(late, Sun.AddDays(14).AddHours(2)));
         }
 
-        // N10: overlaps with other pages (never the page itself), and window text.
+        // Overlaps with other pages (never the page itself), and window text.
         [Fact]
         public void EventPageOverlapsAndDescribe()
         {
@@ -66,7 +66,7 @@ namespace NorreZo.Tests
             Assert.Equal("every Sunday 10:00:00 PM to Monday 2:00:00 AM", EventPagePlanner.Describe(W(Sun.AddHours(22), 4, true)));
         }
 
-        // N10: countdown text rounds up and shows days; page names follow the dialog's rules.
+        // Countdown text rounds up and shows days; page names follow the dialog's rules.
         [Fact]
         public void EventPageCountdownAndNames()
         {
@@ -91,7 +91,7 @@ namespace NorreZo.Tests
             return new ScheduleEvent { Name = name, Page = page, Action = action, FilePath = "/music/" + name + ".mp3", StartTime = new DateTime(2000, 1, 1).AddHours(hour) };
         }
 
-        // N11: printed schedule of one day: each event on the page active at its time, hours, repeats, transfers.
+        // Printed schedule of one day: each event on the page active at its time, hours, repeats, transfers.
         [Fact]
         public void PrintedScheduleForDay()
         {
@@ -117,7 +117,7 @@ namespace NorreZo.Tests
             Assert.Equal(new[] { "59:59", "1:00:00", "25:00:05" }, new[] { 3599, 3600, 90005 }.Select(s => ScheduleRundown.LengthText(TimeSpan.FromSeconds(s))));
         }
 
-        // N12: the schedule screen lists events by first run with their start text, and refuses exact duplicates.
+        // The schedule screen lists events by first run with their start text, and refuses exact duplicates.
         [Fact]
         public void ScheduleGridAndDuplicates()
         {
@@ -135,7 +135,7 @@ namespace NorreZo.Tests
             }
         }
 
-        // N12: what counts as the same event: page, action, days, file for file actions, repeat, hours or time.
+        // What counts as the same event: page, action, days, file for file actions, repeat, hours or time.
         [Fact]
         public void DuplicateRulesAndRequiredPath()
         {
@@ -175,7 +175,7 @@ namespace NorreZo.Tests
             Assert.Null(ScheduleRules.RequiredPath(e, out folder));
         }
 
-        // N12: grid text helpers, group colors and the events-off timer.
+        // Grid text helpers, group colors and the events-off timer.
         [Fact]
         public void GridTextColorsAndEventsOff()
         {
@@ -200,7 +200,7 @@ namespace NorreZo.Tests
         }
         static readonly DateTime Now = new DateTime(2026, 3, 2, 10, 0, 0);
 
-        // N13: after a shutdown during a scheduled item, the waiting items line up and the playlist continues with the song due.
+        // After a shutdown during a scheduled item, the waiting items line up and the playlist continues with the song due.
         [Fact]
         public void ResumeAfterShutdownLinesUpWaitingEvents()
         {
@@ -225,7 +225,7 @@ namespace NorreZo.Tests
             Assert.Equal(-1, StartupScheduleRecovery.Recover(null, 0, "a", 0, "a", Now, true).LineUpIndex);
         }
 
-        // N13: which song is lined up from the saved index and path.
+        // Which song is lined up from the saved index and path.
         [Theory]
         [InlineData(1, "B", false, 2)]
         [InlineData(0, "c", false, 3)]   // the song moved: the match found
@@ -242,7 +242,7 @@ namespace NorreZo.Tests
             Assert.Equal(-1, ResumePlan.NextIndex(new string[0], 0, "a", true));
         }
 
-        // N13: playlist math around the resume, and the now-playing text sent to the stream.
+        // Playlist math around the resume, and the now-playing text sent to the stream.
         [Fact]
         public void ShowPlaylistMathAndStreamText()
         {
@@ -282,7 +282,7 @@ namespace NorreZo.Tests
             return list;
         }
 
-        // N14: join a show's numbered segments: find them, read their cue sheets, join the MP3s, merge and save the cue sheet.
+        // Join a show's numbered segments: find them, read their cue sheets, join the MP3s, merge and save the cue sheet.
         [Fact]
         public void JoinSegmentsWithCueSheets()
         {
@@ -325,7 +325,7 @@ namespace NorreZo.Tests
             Assert.Equal(new[] { "PERFORMER \"Various Artists\"", "TITLE \"" + show + "\"", "FILE \"" + show + ".mp3\" MP3" }, File.ReadAllLines(Path.Combine(dir, show + ".cue")).Take(3));
         }
 
-        // N14: segments recorded with other settings are refused and leave no half-joined file.
+        // Segments recorded with other settings are refused and leave no half-joined file.
         [Fact]
         public void JoinRefusesMixedSampleRates()
         {
@@ -339,7 +339,7 @@ namespace NorreZo.Tests
             Assert.Throws<FileNotFoundException>(() => SegmentJoin.JoinMp3(new[] { Path.Combine(dir, "missing.mp3") }, output, null));
         }
 
-        // N14: cue text keeps INDEX times increasing, CSV fields and clocks parse, segment names and redo takes.
+        // Cue text keeps INDEX times increasing, CSV fields and clocks parse, segment names and redo takes.
         [Fact]
         public void CueTextClocksAndSegmentNames()
         {

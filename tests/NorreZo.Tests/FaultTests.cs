@@ -15,11 +15,11 @@ using static NorreZo.Tests.MainWindowTests;
 
 namespace NorreZo.Tests
 {
-    public class SlipTests : UiTest
+    public class FaultTests : UiTest
     {
         const BindingFlags Any = BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public;
 
-        // Slip 1 (N4): a loud take holding the sample -32768 is kept, its meter at full scale.
+        // A loud take holding the sample -32768 is kept, its meter at full scale.
         [Fact]
         public void VoiceTakeWithMinimumSampleIsKept()
         {
@@ -45,7 +45,7 @@ namespace NorreZo.Tests
             }
         }
 
-        // Slip 1 (N5): a 16-bit WASAPI buffer holding -32768 reports a full-scale level instead of throwing.
+        // A 16-bit WASAPI buffer holding -32768 reports a full-scale level instead of throwing.
         [Fact]
         public void CaptureBufferWithMinimumSampleReportsFullLevel()
         {
@@ -64,7 +64,7 @@ namespace NorreZo.Tests
             }
         }
 
-        // Slip 2 (N11): a repeat that first falls inside its page's window is printed.
+        // A repeat that first falls inside its page's window is printed.
         [Fact]
         public void RepeatingEventPrintedWhenItsRepeatsMeetThePage()
         {
@@ -76,7 +76,7 @@ namespace NorreZo.Tests
             Assert.Equal("Drive", line.Page);
         }
 
-        // Slip 3 (N13): waiting items with equal queue times keep their trigger order after the earlier one.
+        // Waiting items with equal queue times keep their trigger order after the earlier one.
         [Fact]
         public void RecoveryKeepsOrderOfEqualQueueTimes()
         {
@@ -88,7 +88,7 @@ namespace NorreZo.Tests
             Assert.Equal(new[] { "song", "earlier", "first", "second", "next" }, tracks.Select(t => t.FilePath));
         }
 
-        // Slip 4 (N7): the File Doctor history grid shows a row per result.
+        // The File Doctor history grid shows a row per result.
         [Fact]
         public void FileDoctorHistoryGridShowsResults()
         {
@@ -111,7 +111,7 @@ namespace NorreZo.Tests
             }
         }
 
-        // Slip 5 (N7): the archive of a track last written years ago survives KEEP FOR DAYS.
+        // The archive of a track last written years ago survives KEEP FOR DAYS.
         [Fact]
         public void FreshArchiveOfOldTrackSurvivesRetention()
         {
@@ -128,7 +128,7 @@ namespace NorreZo.Tests
             }
         }
 
-        // Slip 6 (N9): Save with an empty name shows its message and leaves the dialog open with what was typed; a name then saves and closes it.
+        // Save with an empty name shows its message and leaves the dialog open with what was typed; a name then saves and closes it.
         [Fact]
         public void ScheduleDialogStaysOpenWhenSaveRefuses()
         {
@@ -149,7 +149,7 @@ namespace NorreZo.Tests
             Assert.Equal(new[] { "News", audio }, new[] { ev.Name, ev.FilePath });
         }
 
-        // Slip 7 (N27): a header grip of the default 40 pixels draws seven rows of dots.
+        // A header grip of the default 40 pixels draws seven rows of dots.
         [Fact]
         public void HeaderGripDrawsSevenRows()
         {
