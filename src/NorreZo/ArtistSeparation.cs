@@ -17,7 +17,7 @@ namespace NorreZo
 
         public sealed class Result
         {
-            public List<ArtistSeparation.Item> Order = new List<ArtistSeparation.Item>();
+            public List<Item> Order = new List<Item>();
             public int Breaks;
             public List<string> BrokenArtists = new List<string>();
             public Dictionary<string, double> Spread = new Dictionary<string, double>(StringComparer.Ordinal);
@@ -30,13 +30,13 @@ namespace NorreZo
 
         // An artist may hold this share of the spell between their records,
         // and past that the separation waters down.
-        public static Dictionary<string, double> Spacing(IList<ArtistSeparation.Item> items, double separationSeconds, double share)
+        public static Dictionary<string, double> Spacing(IList<Item> items, double separationSeconds, double share)
         {
             // Total includes fixed items at their assumed length, since they take up airtime
             // between an artist's records too.
-            double total = items.Sum(x => ArtistSeparation.Length(x.Seconds));
+            double total = items.Sum(x => Length(x.Seconds));
             var counts = new Dictionary<string, int>(StringComparer.Ordinal);
-            foreach (ArtistSeparation.Item item in items)
+            foreach (Item item in items)
             {
                 if (!item.Fixed && item.Key.Length > 0)
                 {
@@ -55,30 +55,30 @@ namespace NorreZo
         // after playing a record whose length is unknown.
         public static double Length(double seconds)
         {
-            return seconds > 1 ? seconds : ArtistSeparation.UnknownLengthSeconds;
+            return seconds > 1 ? seconds : UnknownLengthSeconds;
         }
 
-        public static ArtistSeparation.Result Plan(IList<ArtistSeparation.Item> items, double separationSeconds, IDictionary<string, double> lastStart, Random random, int attempts = 40)
+        public static Result Plan(IList<Item> items, double separationSeconds, IDictionary<string, double> lastStart, Random random, int attempts = 40)
         {
-            ArtistSeparation.Result best = null;
-            double[] fairShares = ArtistSeparation.FairShares;
+            Result best = null;
+            double[] fairShares = FairShares;
             // Shares fall from 0.95 to 0.60, relaxing the spacing step by step until some attempt
             // has no breaks; otherwise the fewest-break order of all tries is kept.
             for (int s = 0; s < fairShares.Length; s++)
             {
-                Dictionary<string, double> sepOf = ArtistSeparation.Spacing(items, separationSeconds, fairShares[s]);
+                Dictionary<string, double> sepOf = Spacing(items, separationSeconds, fairShares[s]);
                 int tries = 0;
                 while (tries < Math.Max(1, attempts))
                 {
-                    ArtistSeparation.Result result = ArtistSeparation.Attempt(items, sepOf, lastStart, random);
+                    Result result = Attempt(items, sepOf, lastStart, random);
                     if (best == null || result.Breaks < best.Breaks) best = result;
                     if (best.Breaks != 0) { tries++; continue; }
                     break;
                 }
                 if (best.Breaks == 0) break;
             }
-            Dictionary<string, double> gaps = ArtistSeparation.ShortestGapByArtist(best.Order, lastStart);
-            foreach (ArtistSeparation.Item item in items)
+            Dictionary<string, double> gaps = ShortestGapByArtist(best.Order, lastStart);
+            foreach (Item item in items)
             {
                 if (!item.Fixed && item.Key.Length > 0 && !best.Names.ContainsKey(item.Key))
                 {
@@ -88,7 +88,7 @@ namespace NorreZo
             // Spread lists artists below the full separation only when their number of records
             // made full spacing impossible even at the loosest share, not when the shuffle merely
             // failed.
-            Dictionary<string, double> spacing = ArtistSeparation.Spacing(items, separationSeconds, ArtistSeparation.FairShares[0]);
+            Dictionary<string, double> spacing = Spacing(items, separationSeconds, FairShares[0]);
             foreach (KeyValuePair<string, double> kv in gaps)
             {
                 double want;
@@ -98,7 +98,7 @@ namespace NorreZo
             return best;
         }
 
-        public static Dictionary<string, double> ShortestGapByArtist(IList<ArtistSeparation.Item> order, IDictionary<string, double> lastStart = null)
+        public static Dictionary<string, double> ShortestGapByArtist(IList<Item> order, IDictionary<string, double> lastStart = null)
         {
             var last = new Dictionary<string, double>(StringComparer.Ordinal);
             if (lastStart != null)
@@ -107,7 +107,7 @@ namespace NorreZo
             }
             var shortest = new Dictionary<string, double>(StringComparer.Ordinal);
             double pos = 0;
-            foreach (ArtistSeparation.Item item in order)
+            foreach (Item item in order)
             {
                 if (!item.Fixed && item.Key.Length > 0)
                 {
@@ -120,52 +120,52 @@ namespace NorreZo
                     last[item.Key] = pos;
                 }
                 // Fixed items still advance the clock, so they count toward an artist's gap.
-                pos += ArtistSeparation.Length(item.Seconds);
+                pos += Length(item.Seconds);
             }
             return shortest;
         }
 
-        private static ArtistSeparation.Result Attempt(IList<ArtistSeparation.Item> items, Dictionary<string, double> sepOf, IDictionary<string, double> lastStart, Random random)
+        private static Result Attempt(IList<Item> items, Dictionary<string, double> sepOf, IDictionary<string, double> lastStart, Random random)
         {
-            var result = new ArtistSeparation.Result();
-            List<ArtistSeparation.Item> pool = (from x in items where !x.Fixed select x).ToList<ArtistSeparation.Item>();
+            var result = new Result();
+            List<Item> pool = (from x in items where !x.Fixed select x).ToList();
             var last = new Dictionary<string, double>(StringComparer.Ordinal);
             if (lastStart != null)
             {
                 foreach (KeyValuePair<string, double> kv in lastStart) last[kv.Key] = kv.Value;
             }
             var left = new Dictionary<string, int>(StringComparer.Ordinal);
-            foreach (ArtistSeparation.Item item in pool)
+            foreach (Item item in pool)
             {
                 int c;
                 left[item.Key] = left.TryGetValue(item.Key, out c) ? c + 1 : 1;
             }
             var broken = new HashSet<string>(StringComparer.Ordinal);
             double t = 0;
-            foreach (ArtistSeparation.Item item in items)
+            foreach (Item item in items)
             {
-                ArtistSeparation.Item chosenNow;
+                Item chosenNow;
                 if (item.Fixed)
                 {
                     chosenNow = item;
                 }
                 else
                 {
-                    List<ArtistSeparation.Item> fitting = pool.Where(x =>
+                    List<Item> fitting = pool.Where(x =>
                     {
                         double before;
                         // Keyless items always fit; an artist fits once their previous start is at
                         // least their spacing behind the current time.
                         return x.Key.Length == 0 || !last.TryGetValue(x.Key, out before) || t - before >= sepOf[x.Key];
-                    }).ToList<ArtistSeparation.Item>();
+                    }).ToList();
                     if (fitting.Count > 0)
                     {
                         // Weighting by records left makes an artist with many remaining more
                         // likely to be drawn, so they are not bunched at the end.
-                        int total = fitting.Sum<ArtistSeparation.Item>(x => (x.Key.Length == 0 ? 1 : left[x.Key]));
+                        int total = fitting.Sum(x => (x.Key.Length == 0 ? 1 : left[x.Key]));
                         int r = random.Next(total);
-                        ArtistSeparation.Item drawn = fitting[fitting.Count - 1];
-                        foreach (ArtistSeparation.Item pick in fitting)
+                        Item drawn = fitting[fitting.Count - 1];
+                        foreach (Item pick in fitting)
                         {
                             r -= (pick.Key.Length == 0 ? 1 : left[pick.Key]);
                             if (r < 0)
@@ -181,10 +181,10 @@ namespace NorreZo
                         // With nothing fitting, the artist heard longest ago is taken and the
                         // break is counted; keyless items always fit, so last holds every key
                         // reached here.
-                        double oldest = pool.Min<ArtistSeparation.Item>(x => last[x.Key]);
-                        List<ArtistSeparation.Item> candidates = (from x in pool where last[x.Key] <= oldest + 0.001 select x).ToList<ArtistSeparation.Item>();
+                        double oldest = pool.Min(x => last[x.Key]);
+                        List<Item> candidates = (from x in pool where last[x.Key] <= oldest + 0.001 select x).ToList();
                         int most = candidates.Max(x => left[x.Key]);
-                        candidates = (from x in candidates where left[x.Key] == most select x).ToList<ArtistSeparation.Item>();
+                        candidates = (from x in candidates where left[x.Key] == most select x).ToList();
                         chosenNow = candidates[random.Next(candidates.Count)];
                         result.Breaks++;
                         if (broken.Add(chosenNow.Key)) result.BrokenArtists.Add(chosenNow.Artist.Length > 0 ? chosenNow.Artist : chosenNow.Key);
@@ -196,12 +196,12 @@ namespace NorreZo
                     if (chosenNow.Key.Length > 0) last[chosenNow.Key] = t;
                 }
                 result.Order.Add(chosenNow);
-                t += ArtistSeparation.Length(chosenNow.Seconds);
+                t += Length(chosenNow.Seconds);
             }
             return result;
         }
 
-        public static double ShortestGap(IList<ArtistSeparation.Item> order, IDictionary<string, double> lastStart = null)
+        public static double ShortestGap(IList<Item> order, IDictionary<string, double> lastStart = null)
         {
             var last = new Dictionary<string, double>(StringComparer.Ordinal);
             if (lastStart != null)
@@ -211,7 +211,7 @@ namespace NorreZo
             double pos = 0;
             // double.MaxValue comes back when no artist repeats.
             double small = double.MaxValue;
-            foreach (ArtistSeparation.Item item in order)
+            foreach (Item item in order)
             {
                 if (!item.Fixed && item.Key.Length > 0)
                 {
@@ -222,7 +222,7 @@ namespace NorreZo
                     }
                     last[item.Key] = pos;
                 }
-                pos += ArtistSeparation.Length(item.Seconds);
+                pos += Length(item.Seconds);
             }
             return small;
         }

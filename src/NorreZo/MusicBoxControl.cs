@@ -712,7 +712,7 @@ namespace NorreZo
         /// </summary>
         private static CheckBox C(string s) { return new CheckBox { Text = s, AutoSize = true, Checked = true, Anchor = AnchorStyles.Left }; }
         private static Button B(string s) { return new MusicBoxThreeDButton { Text = s, AutoSize = true, Height = 34, Padding = new Padding(10, 0, 10, 0), Font = new Font("Segoe UI Semibold", 9f) }; }
-        private static void Style(Button b, Color color, Color text) { MusicBoxThreeDButton raised = b as MusicBoxThreeDButton; if (raised != null) raised.BaseColor = color; b.ForeColor = text; }
+        private static void Style(Button b, Color color, Color textColor) { MusicBoxThreeDButton raised = b as MusicBoxThreeDButton; if (raised != null) raised.BaseColor = color; b.ForeColor = textColor; }
         [DllImport("user32.dll", CharSet=CharSet.Unicode)]
         private static extern IntPtr SendMessage(IntPtr hWnd, int msg, IntPtr wParam, string lParam);
     }
